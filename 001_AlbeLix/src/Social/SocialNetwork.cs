@@ -1,0 +1,10 @@
+namespace AlbeLix.Social
+{
+    public enum SocialNetwork
+    {
+        Facebook,
+        Twitter,
+        GooglePlus,
+        Tumblr
+    }
+}
