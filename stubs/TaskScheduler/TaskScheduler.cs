@@ -64,7 +64,6 @@ namespace TaskScheduler
     public class Task
     {
         private readonly string name;
-        private string accountName;
 
         internal Task(string name)
         {
@@ -72,6 +71,8 @@ namespace TaskScheduler
         }
 
         public string ApplicationName { get; set; }
+
+        public string AccountName { get; private set; }
 
         public string Parameters { get; set; }
 
@@ -104,7 +105,7 @@ namespace TaskScheduler
         /// </summary>
         public void SetAccountInformation(string accountName, string password)
         {
-            this.accountName = accountName;
+            AccountName = accountName;
         }
 
         /// <summary>
@@ -118,7 +119,7 @@ namespace TaskScheduler
                 "ApplicationName=" + ApplicationName,
                 "Parameters=" + Parameters,
                 "Flags=" + (int)Flags,
-                "Account=" + accountName,
+                "Account=" + AccountName,
                 "IdleWaitMinutes=" + IdleWaitMinutes,
                 "Priority=" + (int)Priority
             };
@@ -149,7 +150,7 @@ namespace TaskScheduler
                     case "ApplicationName": task.ApplicationName = value; break;
                     case "Parameters": task.Parameters = value; break;
                     case "Flags": task.Flags = (TaskFlags)int.Parse(value); break;
-                    case "Account": task.accountName = value; break;
+                    case "Account": task.AccountName = value; break;
                     case "IdleWaitMinutes": task.IdleWaitMinutes = int.Parse(value); break;
                     case "Priority": task.Priority = (ProcessPriorityClass)int.Parse(value); break;
                     case "Trigger": task.Triggers.Add((Trigger)Activator.CreateInstance(typeof(Trigger).Assembly.GetType("TaskScheduler." + value))); break;
