@@ -9,5 +9,6 @@ namespace ZenviRio.Managers
         MANAGER_TYPE_REGISTRY = 1,
         MANAGER_TYPE_MSACCESS = 2,
         MANAGER_TYPE_INI = 3,
+        FileManager = MANAGER_TYPE_XML,
     }
 }
