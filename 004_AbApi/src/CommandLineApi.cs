@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AbGui.Models;
 using System.Threading;
 
 namespace AbApi

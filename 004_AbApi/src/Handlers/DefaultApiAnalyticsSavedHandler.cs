@@ -1,9 +1,7 @@
 using System;
 using System.Xml.Linq;
-using AbGui.Models;
 using AbGui;
 using AlbeLix.Internet;
-using AlbeLix.Gui;
 using System.Windows;
 using System.Windows.Controls;
 using AbFlexTrans;

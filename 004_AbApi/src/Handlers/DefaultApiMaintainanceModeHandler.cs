@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using AbGui.Models;
 using AbGui;
 using AlbeLix.Internet;
-using AlbeLix.Gui;
 using System.Windows;
 using System.Windows.Controls;
 using AbFlexTrans;
@@ -14,7 +12,6 @@ using BelbeTia;
 using AbGui.Controls.NotifyIcon;
 using AbGui.NotifyIcon;
 using System.Threading;
-using AbGui.Meta;
 using System.Windows.Threading;
 
 namespace AbApi.Handlers
