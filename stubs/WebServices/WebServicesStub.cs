@@ -5,11 +5,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security;
 using System.Text;
 using System.Threading;
-using System.Web;
 
 namespace WebServicesStub
 {
@@ -75,9 +75,10 @@ namespace WebServicesStub
             string body;
             using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                 body = reader.ReadToEnd();
-            var data = HttpUtility.ParseQueryString(context.Request.Url.Query);
-            data.Add(HttpUtility.ParseQueryString(body));
-            Console.WriteLine(context.Request.HttpMethod + " /" + path + " " + data);
+            var data = new NameValueCollection();
+            AddFormData(data, context.Request.Url.Query.TrimStart('?'));
+            AddFormData(data, body);
+            Console.WriteLine(context.Request.HttpMethod + " /" + path + " " + string.Join("&", data.AllKeys.Select(key => key + "=" + data[key])));
 
             string answer = null;
             if (path == "api")
@@ -101,6 +102,25 @@ namespace WebServicesStub
             context.Response.ContentType = "text/xml; charset=utf-8";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
+        }
+
+        /// <summary>
+        /// Adds the fields of URL-encoded form data ("a=1&amp;b=x+y"). Written here rather than with
+        /// System.Web's HttpUtility: under Mono that swaps the process's configuration system for
+        /// the web one, and the program's own configuration sections (log4net) are no longer found.
+        /// </summary>
+        private static void AddFormData(NameValueCollection data, string text)
+        {
+            foreach (var field in text.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var parts = field.Split(new[] { '=' }, 2);
+                data.Add(Decode(parts[0]), parts.Length > 1 ? Decode(parts[1]) : "");
+            }
+        }
+
+        private static string Decode(string text)
+        {
+            return Uri.UnescapeDataString(text.Replace('+', ' '));
         }
 
         public void Dispose()
