@@ -262,10 +262,9 @@ namespace MalwareTerminator.Scanner
                 {
                     continue;
                 }
-                // Splits "key\value" at the last backslash. The value name part keeps that leading
-                // backslash, as in "HKEY_CURRENT_USER\Soft\X" giving "\X". An entry with no
-                // backslash gives -1 here, and Substring then throws.
-                var key = valName.Substring(valName.LastIndexOf(@"\", valName.Length - 1, StringComparison.Ordinal));
+                // Splits "key\value" at the last backslash, as in "HKEY_CURRENT_USER\Soft\X" giving
+                // "X". An entry with no backslash gives -1 here, and Substring then throws.
+                var key = valName.Substring(valName.LastIndexOf(@"\", valName.Length - 1, StringComparison.Ordinal) + 1);
                 valName = valName.Substring(0, valName.LastIndexOf(@"\", StringComparison.Ordinal));
                 if (RegistryHelper.ExistRegValue(valName, key))
                 {
@@ -334,7 +333,18 @@ namespace MalwareTerminator.Scanner
         /// </summary>
         public static bool IsServiceInstalled(String serviceName)
         {
-            foreach (ServiceController sc in ServiceController.GetServices())
+            ServiceController[] services;
+            try
+            {
+                services = ServiceController.GetServices();
+            }
+            catch (Exception e)
+            {
+                // Mono has no service control manager (NotImplementedException).
+                G.log("Exception in line ServiceController.GetServices(); " + e.Message);
+                return false;
+            }
+            foreach (ServiceController sc in services)
             {
                 if (sc.ServiceName == serviceName)
                 {
