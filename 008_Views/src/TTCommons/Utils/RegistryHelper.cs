@@ -19,10 +19,12 @@ namespace TTCommons.Utils
 
         /// <summary>
         /// Returns the hive the path starts with, null for an unknown one, and gives the rest of
-        /// the path in subKeyPath.
+        /// the path in subKeyPath. Doubled and trailing backslashes are dropped, as .NET does (Mono
+        /// keeps them in the names of keys opened by such a path).
         /// </summary>
         public static RegistryKey GetRootKey(string fullKeyPath, out string subKeyPath)
         {
+            fullKeyPath = fullKeyPath.Replace(@"\\", @"\").TrimEnd('\\');
             var index = fullKeyPath.IndexOf('\\');
             var rootName = index < 0 ? fullKeyPath : fullKeyPath.Substring(0, index);
             subKeyPath = index < 0 ? String.Empty : fullKeyPath.Substring(index + 1);
