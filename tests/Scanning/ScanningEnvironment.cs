@@ -33,6 +33,8 @@ namespace Security.Tests.Scanning
         public ScanningEnvironment()
         {
             _oldXdg = Array.ConvertAll(_xdg, Environment.GetEnvironmentVariable);
+            // The settings store finds its folder once: let it do so before the folders move.
+            BelbeTia.G.Store.Get("SecurityTests", false);
             Fresh();
             // Firefox counts as installed when it has its App Paths key.
             var appPaths = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe";
