@@ -73,11 +73,12 @@ namespace Security.Tests.Scanning
             _env.DeleteKeyAtEnd(uninstaller);
 
             _env.UseDefinitions(
-                // Nothing of it exists; its service check must not end the system scan.
+                // Nothing of it exists; its service check must not end the system scan. (No process
+                // names: under Mono, a process ending during the scan makes ProcessName throw.)
                 new CrapDefinition
                 {
                     Name = "Clean", HomepageUrls = L("clean-" + id), ServicesToKill = L("svc" + id),
-                    ProcessesToKill = L("proc" + id), FileList = L(file + ".none"), RegKeyList = L(_env.Reg + @"\None"),
+                    FileList = L(file + ".none"), RegKeyList = L(_env.Reg + @"\None"),
                     RegValueList = L(_env.Reg + @"\Values\none"), RunRunOnceKeys = L("none" + id), UninstallerAppName = L("None " + id)
                 },
                 new CrapDefinition
