@@ -33,8 +33,9 @@ namespace Security.Tests.Scanning
         public ScanningEnvironment()
         {
             _oldXdg = Array.ConvertAll(_xdg, Environment.GetEnvironmentVariable);
-            // The settings store finds its folder once: let it do so before the folders move.
+            // The settings store and the log find their folders once: let them do so before the folders move.
             global::BelbeTia.G.Store.Get("SecurityTests", false);
+            global::BelbeTia.G.log("Scanning tests");
             Fresh();
             // Firefox counts as installed when it has its App Paths key.
             var appPaths = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe";
