@@ -278,7 +278,7 @@ namespace DrameLin
                     // An empty reply means the request failed; the dialog reports failure and
                     // re-enables the controls. A reply containing "true" in any case counts as an
                     // active user.
-                    string ret = InternetTools.DownloadURL("https://obrotia.de/k/api.do?action=isActive&email=" + Uri.EscapeDataString(CurrentUser.email ?? string.Empty));
+                    string ret = InternetTools.DownloadURL(m_settingsKeeper.GetValue(LiteRegistrationManager.SETTINGS_SERVICE_URL_KEY, LiteRegistrationManager.DEFAULT_SERVICE_URL).TrimEnd('/') + "/isActive?email=" + Uri.EscapeDataString(CurrentUser.email ?? string.Empty));
                     if(string.IsNullOrEmpty(ret))
                     {
                         Application.Current.Dispatcher.BeginInvoke((ThreadStart)delegate ()
