@@ -15,11 +15,7 @@ namespace Security.Tests
 
         public LocalServer(string body)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
+            Url = "http://127.0.0.1:" + FreePort() + "/";
             _listener.Prefixes.Add(Url);
             _listener.Start();
             new Thread(() =>
@@ -42,6 +38,15 @@ namespace Security.Tests
         }
 
         public string Url { get; }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public void Dispose()
         {

@@ -25,15 +25,6 @@ namespace Security.Tests.DrameLin
             Directory.Delete(dir, true);
         }
 
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         /// <summary>
         /// A manager with a fresh settings store pointed at the service, speaking the shipped English texts.
         /// </summary>
@@ -48,7 +39,7 @@ namespace Security.Tests.DrameLin
         [Fact]
         public void RefusingServiceRegistersNothing()
         {
-            var port = FreePort();
+            var port = LocalServer.FreePort();
             using (new WebServicesStub.WebServicesStub(port))
             {
                 SettingsKeeper keeper;
@@ -71,7 +62,7 @@ namespace Security.Tests.DrameLin
         public void UnreachableServiceMeansNoInternetAccess()
         {
             SettingsKeeper keeper;
-            var lrm = Manager("http://127.0.0.1:" + FreePort() + "/registration/", out keeper);
+            var lrm = Manager("http://127.0.0.1:" + LocalServer.FreePort() + "/registration/", out keeper);
             Assert.Equal(RegistrationCodeQualifier.NO_INTERNET_ACCESS, lrm.RequestRegistrationEmailWithActivationLink(new AbUserInfo { email = Email }, null));
             Assert.False(lrm.IsRegistered(true, Email, true));
             Assert.False(lrm.Register("any code"));

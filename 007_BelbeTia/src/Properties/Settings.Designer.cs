@@ -53,5 +53,12 @@ namespace BelbeTia.Properties
         {
             get { return ((string)(this["OverrideAffiliate"])); }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8089/UpdateInfo.xml")]
+        public string UpdateUrl
+        {
+            get { return ((string)(this["UpdateUrl"])); }
+        }
     }
 }
