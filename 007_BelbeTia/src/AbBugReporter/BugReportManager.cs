@@ -9,23 +9,23 @@ namespace AbBugReporter
     /// </summary>
     public class BugReportManager
     {
+        private readonly string _appName;
+        private readonly float _version;
+        private readonly LicenseTypeEnum _licenseType;
+        private readonly LanguageInfo _language;
+        private readonly SettingsKeeper _keeper;
+        private readonly bool _sendAutomatically;
+        private readonly bool _showDialog;
+
         public BugReportManager(string appName, float version, LicenseTypeEnum licenseType, LanguageInfo language, SettingsKeeper keeper, bool sendAutomatically, bool showDialog)
         {
-            AppName = appName;
-            Version = version;
-            LicenseType = licenseType;
-            Language = language;
-            Keeper = keeper;
-            SendAutomatically = sendAutomatically;
-            ShowDialog = showDialog;
+            _appName = appName;
+            _version = version;
+            _licenseType = licenseType;
+            _language = language;
+            _keeper = keeper;
+            _sendAutomatically = sendAutomatically;
+            _showDialog = showDialog;
         }
-
-        public string AppName { get; private set; }
-        public float Version { get; private set; }
-        public LicenseTypeEnum LicenseType { get; private set; }
-        public LanguageInfo Language { get; private set; }
-        public SettingsKeeper Keeper { get; private set; }
-        public bool SendAutomatically { get; private set; }
-        public bool ShowDialog { get; private set; }
     }
 }
