@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using MalwareTerminator.Entities;
+using MalwareTerminator.Sources;
+using MalwareTerminator.Utils;
+using MalwareTerminator.Views.ViewModel;
+using Security.Tests.Scanning;
+using TTCommons.Utils;
+using Xunit;
+
+namespace Security.Tests.MainProgram
+{
+    [Collection("Scanning")]
+    public class MainProgramTests
+    {
+        private const string Run = @"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+        private readonly ScanningEnvironment _env;
+
+        public MainProgramTests(ScanningEnvironment env)
+        {
+            _env = env;
+            _env.Fresh();
+        }
+
+        private static void WaitFor(INotifyPropertyChanged model, Func<bool> done, Action start)
+        {
+            using (var changed = new AutoResetEvent(false))
+            {
+                PropertyChangedEventHandler handler = (s, e) => changed.Set();
+                model.PropertyChanged += handler;
+                start();
+                var until = DateTime.Now.AddSeconds(60);
+                while (!done() && DateTime.Now < until)
+                    changed.WaitOne(500);
+                model.PropertyChanged -= handler;
+            }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void OverviewAsksForRemovalAndIgnoresADefinition()
+        {
+            var changed = new List<string>();
+            OverviewModel.Instance.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            OverviewModel.Instance.ShouldRemove = true;
+            OverviewModel.Instance.ShouldRemove = false;
+            Assert.Equal(new[] { "ShouldRemove", "ShouldRemove" }, changed);
+
+            RegistryHelper.CreateRegKey(_env.Reg + @"\Toolbar").Close();
+            _env.UseDefinitions(new CrapDefinition { Name = "Toolbar " + _env.Id, RegKeyList = new List<string> { _env.Reg + @"\Toolbar" } });
+            WaitFor(OverviewModel.Instance, () => !CrapSource.Instance.IsScanning && OverviewModel.Instance.List.Count == 1, CrapSource.Instance.Scan);
+            var definition = OverviewModel.Instance.List[0].Key;
+
+            OverviewModel.Instance.IgnoreToolbarDef = definition;
+            Assert.Empty(OverviewModel.Instance.List);
+            Assert.DoesNotContain(definition, DefinitionSource.Definitions);
+            Assert.True(DefinitionSource.ResetIgnoredDefinitions());
+        }
+
+        [Fact]
+        public void AutostartListIsScannedAndCheckedEntriesRemoved()
+        {
+            var model = AutostartModel.Instance;
+            var name = "start" + _env.Id;
+            _env.SetValue(Run, name, "x.exe");
+            _env.DeleteValueAtEnd(Run, name);
+            WaitFor(model, () => !model.IsScanning && model.AutoStartList != null, model.Scan);
+            var entry = model.AutoStartList.Single(e => e.Item.Name.Contains(name));
+
+            entry.Checked = true;
+            WaitFor(model, () => !model.IsRemoving && !model.IsScanning, model.RemoveSelected);
+            Assert.False(RegistryHelper.ExistRegValue(Run, name));
+            Assert.DoesNotContain(model.AutoStartList, e => e.Item.Name.Contains(name));
+        }
+
+        [Fact]
+        public void UpdateCheckComparesTheServedVersion()
+        {
+            using (var stub = new WebServicesStub.WebServicesStub(LocalServer.FreePort()))
+            {
+                var url = stub.BaseUrl + "UpdateInfo.xml";
+                stub.LatestApplicationVersion = "1.1";
+                Assert.True(UpdateInfo.IsNewerVersionAvailable(url, 1.0f));
+                stub.LatestApplicationVersion = "1.0";
+                Assert.False(UpdateInfo.IsNewerVersionAvailable(url, 1.0f));
+                stub.LatestApplicationVersion = null;
+                Assert.Null(UpdateInfo.IsNewerVersionAvailable(url, 1.0f));
+            }
+            Assert.Equal("http://127.0.0.1:8089/UpdateInfo.xml", global::BelbeTia.G.S.UpdateUrl);
+        }
+    }
+}
