@@ -1,23 +1,26 @@
 // Stand-in for the native registry change notification (RegNotifyChangeKeyValue, Windows only):
-// watches one key by polling it and raises RegChanged when its values or subkeys change.
+// watches one key by polling it and raises RegChanged when its values or subkeys change. The key is
+// opened by its path on each poll: under Mono a handle held open goes stale once another handle to
+// the same key is closed.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Microsoft.Win32;
+using TTCommons.Utils;
 
 namespace RegistryUtils
 {
     public class RegistryMonitor : IDisposable
     {
-        private readonly RegistryKey _key;
+        private readonly string _path;
         private Timer _timer;
         private string _lastState;
 
         public RegistryMonitor(RegistryKey key)
         {
-            _key = key;
+            _path = key.Name;
             RegChangeNotifyFilter = RegChangeNotifyFilter.Key | RegChangeNotifyFilter.Value;
         }
 
@@ -60,7 +63,7 @@ namespace RegistryUtils
                 _lastState = current;
                 var handler = RegChanged;
                 if (handler != null)
-                    handler(this, new RegChangedEventArgs(_key.Name));
+                    handler(this, new RegChangedEventArgs(_path));
             }
             catch (Exception ex)
             {
@@ -76,10 +79,13 @@ namespace RegistryUtils
         private string ReadState()
         {
             var parts = new List<string>();
-            if ((RegChangeNotifyFilter & RegChangeNotifyFilter.Key) != 0)
-                parts.AddRange(_key.GetSubKeyNames().OrderBy(n => n));
-            if ((RegChangeNotifyFilter & RegChangeNotifyFilter.Value) != 0)
-                parts.AddRange(_key.GetValueNames().OrderBy(n => n).Select(n => n + "=" + _key.GetValue(n)));
+            using (var key = RegistryHelper.OpenRegKey(_path, false))
+            {
+                if ((RegChangeNotifyFilter & RegChangeNotifyFilter.Key) != 0)
+                    parts.AddRange(key.GetSubKeyNames().OrderBy(n => n));
+                if ((RegChangeNotifyFilter & RegChangeNotifyFilter.Value) != 0)
+                    parts.AddRange(key.GetValueNames().OrderBy(n => n).Select(n => n + "=" + key.GetValue(n)));
+            }
             return string.Join("\n", parts);
         }
 

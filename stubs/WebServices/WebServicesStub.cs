@@ -42,7 +42,7 @@ namespace WebServicesStub
         public string MaintenanceElement { get; set; }
 
         /// <summary>
-        /// The data posted with each API call, in the order they came.
+        /// The data posted with each API call, in the order they came; the API answers POSTs only.
         /// </summary>
         public List<NameValueCollection> ApiCalls { get; } = new List<NameValueCollection>();
 
@@ -81,11 +81,18 @@ namespace WebServicesStub
             Console.WriteLine(context.Request.HttpMethod + " /" + path + " " + string.Join("&", data.AllKeys.Select(key => key + "=" + data[key])));
 
             string answer = null;
-            if (path == "api")
+            var status = 404;
+            if (path == "api" && context.Request.HttpMethod != "POST")
+            {
+                status = 405;
+            }
+            else if (path == "api")
             {
                 lock (ApiCalls)
                     ApiCalls.Add(data);
-                answer = "<?xml version=\"1.0\" encoding=\"utf-8\"?><AbApi><AnalyticsSaved success=\"true\"/>" + MaintenanceElement + "</AbApi>";
+                // analytics are saved when counters (analytics_*) came with the call
+                var saved = data.AllKeys.Any(key => key != null && key.StartsWith("analytics_")) ? "<AnalyticsSaved success=\"true\"/>" : "";
+                answer = "<?xml version=\"1.0\" encoding=\"utf-8\"?><AbApi>" + saved + MaintenanceElement + "</AbApi>";
             }
             else if (path == "UpdateInfo.xml" && LatestApplicationVersion != null)
             {
@@ -98,7 +105,7 @@ namespace WebServicesStub
             }
 
             var bytes = Encoding.UTF8.GetBytes(answer ?? "");
-            context.Response.StatusCode = answer == null ? 404 : 200;
+            context.Response.StatusCode = answer == null ? status : 200;
             context.Response.ContentType = "text/xml; charset=utf-8";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();

@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using MalwareTerminator.Entities;
 using MalwareTerminator.Sources;
 using MalwareTerminator.Utils;
 using MalwareTerminator.Views.ViewModel;
 using Security.Tests.Scanning;
+using TTBackgroundGuard.Watcher;
+using TTCommons;
 using TTCommons.Utils;
 using Xunit;
 
@@ -90,6 +94,43 @@ namespace Security.Tests.MainProgram
                 Assert.Null(UpdateInfo.IsNewerVersionAvailable(url, 1.0f));
             }
             Assert.Equal("http://127.0.0.1:8089/UpdateInfo.xml", global::BelbeTia.G.S.UpdateUrl);
+        }
+
+        private class PostingContext : SynchronizationContext
+        {
+            public int Posts;
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                Posts++;
+                callback(state);
+            }
+        }
+
+        [Fact]
+        public void BrowserChangesArriveThroughTheContextThatStartedTheTimer()
+        {
+            var context = new PostingContext();
+            var timer = new ProcessTimer(new List<BrowserType> { BrowserType.Chrome });
+            var raised = new ManualResetEvent(false);
+            timer.BrowserChanges += (changes, active, ignored) => raised.Set();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            timer.Start();
+            SynchronizationContext.SetSynchronizationContext(previous);
+            Assert.True(raised.WaitOne(5000));
+            timer.Stop();
+            Assert.Equal(1, context.Posts);
+        }
+
+        [Fact]
+        public void ShortcutWatcherReadsTheArgumentsOfAShortcut()
+        {
+            var lnk = Path.Combine(_env.Dir, "Mozilla Firefox.lnk");
+            Directory.CreateDirectory(_env.Dir);
+            ScanTests.WriteLnk(lnk, "-url http://watched.example");
+            var getArguments = typeof(ShortcutWatcher).GetMethod("GetArguments", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal("-url http://watched.example", getArguments.Invoke(null, new object[] { new FileInfo(lnk) }));
         }
     }
 }

@@ -191,7 +191,7 @@ namespace Security.Tests.Scanning
         /// <summary>
         /// A Unicode .lnk with an ID list, link info, relative path and arguments (MS-SHLLINK).
         /// </summary>
-        private static void WriteLnk(string path, string arguments)
+        internal static void WriteLnk(string path, string arguments)
         {
             using (var w = new BinaryWriter(File.Create(path)))
             {

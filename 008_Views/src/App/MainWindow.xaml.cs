@@ -15,6 +15,7 @@ namespace MalwareTerminator
         {
             InitializeComponent();
             Autostart.DataContext = AutostartModel.Instance;
+            AutostartModel.Instance.Scan();
             CrapSource.Instance.PropertyChanged += (sender, args) => Dispatcher.BeginInvoke(new ThreadStart(ShowState));
             OverviewModel.Instance.PropertyChanged += (sender, args) => Dispatcher.BeginInvoke(new ThreadStart(ShowState));
             ShowState();

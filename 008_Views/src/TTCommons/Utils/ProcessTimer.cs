@@ -8,7 +8,8 @@ namespace TTCommons.Utils
 
     /// <summary>
     /// Looks once a second which of the watched browsers run, and raises BrowserChanges when that
-    /// differs from the last look. The first look after Start always raises it.
+    /// differs from the last look. The first look after Start always raises it, on the
+    /// SynchronizationContext of the thread that called Start when it has one.
     /// </summary>
     public class ProcessTimer
     {
@@ -16,6 +17,7 @@ namespace TTCommons.Utils
         private readonly Timer _timer;
         private readonly object _lock = new object();
         private List<BrowserType> _lastActive;
+        private SynchronizationContext _context;
 
         /// <summary>
         /// The changes, the watched browsers that run, and the watched browsers that are not
@@ -34,6 +36,7 @@ namespace TTCommons.Utils
             lock (_lock)
             {
                 _lastActive = null;
+                _context = SynchronizationContext.Current;
             }
             _timer.Change(0, 1000);
         }
@@ -59,7 +62,11 @@ namespace TTCommons.Utils
             var handler = BrowserChanges;
             if (changes.Count > 0 && handler != null)
             {
-                handler(changes, active, _browsersToWatch.Where(b => !InstallManager.IsBrowserInstalled(b)).ToList());
+                var ignored = _browsersToWatch.Where(b => !InstallManager.IsBrowserInstalled(b)).ToList();
+                if (_context == null)
+                    handler(changes, active, ignored);
+                else
+                    _context.Post(o => handler(changes, active, ignored), null);
             }
         }
     }
