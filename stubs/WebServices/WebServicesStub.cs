@@ -91,7 +91,7 @@ namespace WebServicesStub
                 lock (ApiCalls)
                     ApiCalls.Add(data);
                 // analytics are saved when counters (analytics_*) came with the call
-                var saved = data.AllKeys.Any(key => key != null && key.StartsWith("analytics_")) ? "<AnalyticsSaved success=\"true\"/>" : "";
+                var saved = data.AllKeys.Any(key => key.StartsWith("analytics_")) ? "<AnalyticsSaved success=\"true\"/>" : "";
                 answer = "<?xml version=\"1.0\" encoding=\"utf-8\"?><AbApi>" + saved + MaintenanceElement + "</AbApi>";
             }
             else if (path == "UpdateInfo.xml" && LatestApplicationVersion != null)

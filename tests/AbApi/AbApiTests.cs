@@ -3,8 +3,6 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Resources;
 using System.Xml.Linq;
 using AbApi;
@@ -25,7 +23,7 @@ namespace Security.Tests.AbApi
         private const string LastSentKey = "SettingKey_LAST_A_SENT_DATETIME";
         private readonly string dir = Path.Combine(Path.GetTempPath(), "AbApiTests-" + Guid.NewGuid());
         private readonly object apiUrl = G.S["ApiUrl"];
-        private readonly WebServicesStub.WebServicesStub stub = new WebServicesStub.WebServicesStub(FreePort());
+        private readonly WebServicesStub.WebServicesStub stub = new WebServicesStub.WebServicesStub(LocalServer.FreePort());
 
         public AbApiTests()
         {
@@ -44,15 +42,6 @@ namespace Security.Tests.AbApi
             SettingsHub.LoggingTurnedOn = true;
             AbApiCall.NextAnalyticsOnCallFineDateTime = DateTime.MinValue;
             Directory.Delete(dir, true);
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         private static List<SettingEntry> Counters()
@@ -94,7 +83,7 @@ namespace Security.Tests.AbApi
         [Fact]
         public void UnreachableAddressStillFinishesAndKeepsTheCounters()
         {
-            G.S["ApiUrl"] = "http://127.0.0.1:" + FreePort() + "/api";
+            G.S["ApiUrl"] = "http://127.0.0.1:" + LocalServer.FreePort() + "/api";
             Analytics.IncrementOnce("X", 3);
 
             Assert.Equal(1, Call(true));
