@@ -25,10 +25,11 @@ namespace AlbeLix
 
             try
             {
-                ManagementObjectSearcher os = new ManagementObjectSearcher("SELECT Caption, CSDVersion, OSType, OtherTypeDescription, Version FROM Win32_OperatingSystem");
+                using (ManagementObjectSearcher os = new ManagementObjectSearcher("SELECT Caption, CSDVersion, OSType, OtherTypeDescription, Version FROM Win32_OperatingSystem"))
                 // With several result rows the last one wins; with none, myVersion stays empty and
                 // the parse below throws into the catch.
-                foreach (ManagementBaseObject wmi in os.Get())
+                using (ManagementObjectCollection results = os.Get())
+                foreach (ManagementBaseObject wmi in results)
                 {
                     productType = wmi["OtherTypeDescription"] != null ? wmi["OtherTypeDescription"].ToString() : null;
                     myVersion = wmi["Version"].ToString();

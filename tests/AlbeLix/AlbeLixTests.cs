@@ -55,22 +55,32 @@ namespace Security.Tests.AlbeLix
         [Fact]
         public void ServicesComposeTheirShareUrls()
         {
-            Assert.Equal("https://twitter.com/intent/tweet?text=Hi&url=http://a.example", Field(new Twitter("http://a.example", "Hi"), "_shareUrl"));
-            Assert.Equal("https://plus.google.com/share?url=http://a.example", Field(new GooglePlus("http://a.example", "d"), "_shareUrl"));
+            Assert.Equal("https://twitter.com/intent/tweet?text=Hi+%26+bye+%231&url=http%3A%2F%2Fa.example", Field(new Twitter("http://a.example", "Hi & bye #1"), "_shareUrl"));
+            Assert.Equal("https://plus.google.com/share?url=http%3A%2F%2Fa.example", Field(new GooglePlus("http://a.example", "d"), "_shareUrl"));
             Assert.Equal("http://www.tumblr.com/share/link?url=a.example&name=T&description=D", Field(new Tumblr("https://a.example", "T", "D"), "_shareUrl"));
-            var facebook = new Facebook("l", "i", "t", "d", "m");
-            Assert.Equal("https://www.facebook.com/sharer/sharer.php?s=100&p[url]=l&p[images][0]=i&p[title]=t&p[summary]=m", Field(facebook, "_shareUrl"));
-            facebook.Message = "new";
-            Assert.EndsWith("p[summary]=new", Field(facebook, "_shareUrl"));
+            var facebook = new Facebook("l?a=1&b=2", "i", "t", "d", "m");
+            Assert.Equal("https://www.facebook.com/sharer/sharer.php?s=100&p[url]=l%3Fa%3D1%26b%3D2&p[images][0]=i&p[title]=t&p[summary]=m", Field(facebook, "_shareUrl"));
+            facebook.Message = "new & more";
+            Assert.EndsWith("p[summary]=new+%26+more", Field(facebook, "_shareUrl"));
+        }
+
+        [Fact]
+        public void ShareWithoutDescriptionStillOpensAndReports()
+        {
+            bool? copied = null;
+            var googlePlus = new GooglePlus("http://a.example", "");
+            googlePlus.Shared += (s, e) => copied = e.CopiedDescriptionToClipboard;
+            googlePlus.Share();
+            Assert.False(copied);
         }
 
         [Fact]
         public void ShareManagerComposesOnceAndRejectsUnknownNetworks()
         {
-            var manager = new SocialShareManager("T", "http://a.example", "i", "S");
+            var manager = new SocialShareManager("T&C", "http://a.example", "i", "S #1");
             manager.ComposeUrl("X", "http://b.example", "j", "Y");
-            Assert.Equal("https://twitter.com/intent/tweet?text=S", Field(manager, "_twitterUrl"));
-            Assert.Equal("http://www.tumblr.com/share/link?url=a.example&name=T&description=S", Field(manager, "_tumblrUrl"));
+            Assert.Equal("https://twitter.com/intent/tweet?text=S+%231", Field(manager, "_twitterUrl"));
+            Assert.Equal("http://www.tumblr.com/share/link?url=a.example&name=T%26C&description=S+%231", Field(manager, "_tumblrUrl"));
             Assert.Throws<ArgumentOutOfRangeException>(() => manager.Share((SocialNetwork)99));
         }
     }
@@ -109,6 +119,9 @@ namespace Security.Tests.AlbeLix
             Assert.Equal("az", LanguageSelection.ExtractCulture("Azeri (Latin) - Azerbaijan [az-AZ-Latn]"));
             Assert.Equal("zh", LanguageSelection.ExtractCulture("Chinese (Simplified) [zh-CHS]"));
             Assert.Equal("fr", LanguageSelection.ExtractCulture("fr-CA"));
+            Assert.Equal("kok", LanguageSelection.ExtractCulture("kok-IN"));
+            Assert.Equal("kok", new LanguageSelection("Konkani [kok]").Culture);
+            Assert.Equal("SP", new LanguageSelection("Serbian (Latin) - Serbia [sr-SP-Latn]").Subculture);
             Assert.Equal("en", LanguageSelection.ExtractCulture(null));
             Assert.Equal("German - Austria [de-AT]", new LanguageSelection("de", "AT").Language);
             Assert.Equal("English [en]", new LanguageSelection("en", "XX").Language);
@@ -139,6 +152,7 @@ namespace Security.Tests.AlbeLix
             Assert.Equal("3.0", RegistryHelper.GetSingleRegistryEntry(@"HKCU\" + _keyPath + @"\app*\Version", "^3"));
             Assert.Null(RegistryHelper.GetSingleRegistryEntry(@"HKCU\" + _keyPath + @"\*\Version", "^9"));
             Assert.Null(RegistryHelper.GetRegistryEntry(@"HKXX\" + _keyPath, "*"));
+            Assert.Null(RegistryHelper.GetSingleRegistryEntry(@"HKXX\" + _keyPath, "*"));
             using (var key = Registry.CurrentUser.OpenSubKey(_keyPath))
                 Assert.Equal("2.5", RegistryHelper.GetRegistryValue(key, "Version", "2.5"));
         }
@@ -204,14 +218,17 @@ namespace Security.Tests.AlbeLix
         }
 
         [Fact]
-        public void FailedFontSetupDownloadCleansUpAndReports()
+        public void FailedFontSetupDownloadOrStartCleansUpAndReports()
         {
             var field = typeof(ExceptionTools).GetField("_fontSetupUrl", BindingFlags.Static | BindingFlags.NonPublic);
             var saved = field.GetValue(null);
             var finished = new ManualResetEvent(false);
             EventHandler handler = (s, e) => finished.Set();
-            using (var server = new LocalServer(null))
+            // null: the download fails; a text body: the downloaded "setup" can't be started
+            foreach (var body in new[] { null, "not a setup" })
+            using (var server = new LocalServer(body))
             {
+                finished.Reset();
                 field.SetValue(null, server.Url);
                 ExceptionTools.FinishedDownloadingAndExecutingFont += handler;
                 try

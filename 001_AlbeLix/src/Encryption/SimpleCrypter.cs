@@ -108,7 +108,7 @@ namespace AlbeLix.Encryption
             foreach (var ch in s)
             {
                 if (char.IsLetterOrDigit(ch) || char.IsPunctuation(ch) || char.IsSeparator(ch) || char.IsWhiteSpace(ch) ||
-                     (char.IsSymbol(ch) && !char.IsControl(ch)))
+                     (char.IsSymbol(ch) && !char.IsControl(ch)) || char.IsSurrogate(ch))
                     // The character is not uncommon
                 {
                     result.Append(ch);

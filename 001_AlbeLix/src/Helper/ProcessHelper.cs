@@ -30,7 +30,7 @@ namespace AlbeLix.Helper
 
             var startInfo = new ProcessStartInfo
             {
-                Arguments = "/C ping 127.0.0.1 -n 2 && \"" + path + "\" " + parameters,
+                Arguments = "/C ping 127.0.0.1 -n " + inSeconds + " && \"" + path + "\" " + parameters,
                 WindowStyle = ProcessWindowStyle.Hidden,
                 CreateNoWindow = true,
                 FileName = "cmd.exe"

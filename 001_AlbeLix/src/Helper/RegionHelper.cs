@@ -63,7 +63,6 @@ namespace AlbeLix.Helper
             "EST",
             "FIN",
             "FRA",
-            "GBR",
             "GRC",
             "HRV",
             "HUN",

@@ -21,7 +21,7 @@ namespace AlbeLix.Helper
         /// <returns>a RegistryEntry Content of search results</returns>
         public static string GetSingleRegistryEntry(string entry, string valueMatchCondition)
         {
-            foreach (var rv in GetRegistryEntry(entry, valueMatchCondition))
+            foreach (var rv in GetRegistryEntry(entry, valueMatchCondition) ?? new List<RegistryValue>())
             {
                 return rv.ValueContent;
             }
@@ -146,7 +146,7 @@ namespace AlbeLix.Helper
                 else
                 {
                     // follow only matching values
-                    var regex = new Regex(nextMask.ToLower());
+                    var regex = new Regex(nextMask, RegexOptions.IgnoreCase);
                     var isValueMatchConditionCompare = !string.IsNullOrEmpty(valueMatchCondition);
                     if (isValueMatchConditionCompare && valueMatchCondition.Equals("*") == true)
                     {
@@ -155,7 +155,7 @@ namespace AlbeLix.Helper
 
                     foreach (var valueName in key.GetValueNames())
                     {
-                        if (regex.IsMatch(valueName.ToLower()))
+                        if (regex.IsMatch(valueName))
                         {
                             var value = key.GetValue(valueName);
                             if (value != null)
@@ -207,10 +207,10 @@ namespace AlbeLix.Helper
                 return results;
             }
 
-            var regex = new Regex(step.ToLower());
+            var regex = new Regex(step, RegexOptions.IgnoreCase);
             foreach (var name in key.GetSubKeyNames())
             {
-                if (regex.IsMatch(name.ToLower()))
+                if (regex.IsMatch(name))
                 {
                     results.Add(name);
                 }
@@ -265,10 +265,13 @@ namespace AlbeLix.Helper
 
             foreach (var ss in key.GetSubKeyNames())
             {
-                var vv = GetRegistryValue(key.OpenSubKey(ss), valueName, valueContains);
-                if (vv != null)
+                using (var subKey = key.OpenSubKey(ss))
                 {
-                    return vv;
+                    var vv = GetRegistryValue(subKey, valueName, valueContains);
+                    if (vv != null)
+                    {
+                        return vv;
+                    }
                 }
             }
 
@@ -320,8 +323,11 @@ namespace AlbeLix.Helper
                                 {
                                     try
                                     {
-                                        var versionString = ((string)clientOrFullKey.OpenSubKey(clientOrFullKeyName).
-                                                                                GetValue("version", 0)).Remove(3);
+                                        string versionString;
+                                        using (var versionKey = clientOrFullKey.OpenSubKey(clientOrFullKeyName))
+                                        {
+                                            versionString = ((string)versionKey.GetValue("version", 0)).Remove(3);
+                                        }
                                         if (!string.IsNullOrEmpty(versionString) && clientOrFullKeyName == "Client") 
                                         {
                                             // mark Clients with a c
@@ -338,6 +344,8 @@ namespace AlbeLix.Helper
                                     {
                                     }
                                 }
+
+                                clientOrFullKey.Close();
                             }
 
                             if (netVersions.Contains(version.ToString(CultureInfo.InvariantCulture)) == false)
@@ -349,6 +357,8 @@ namespace AlbeLix.Helper
                     {
                     }
                 }
+
+                ndpKey.Close();
             }
             catch (Exception)
             {

@@ -594,11 +594,11 @@ namespace AlbeLix.Language
         {
             try
             {
-                // Bare culture name: only the first two characters are kept, so "en-US" gives
-                // "en".
-                if (!language.Contains("[")) return language.Substring(0, 2);
-                // In "English [en]" the text after '[' is "en]", which is cut to two characters.
-                if (!language.Contains("-")) return language.Split('[')[1].Substring(0, 2);
+                // Bare culture name: the code before the first dash, so "en-US" gives "en" and
+                // "kok-IN" gives "kok". A name shorter than two characters throws.
+                if (!language.Contains("[")) return language.Substring(0, 2) + language.Split('-')[0].Substring(2);
+                // In "English [en]" the text after '[' is "en]", which loses its ']'.
+                if (!language.Contains("-")) return language.Split('[')[1].TrimEnd(']');
 
                 // With dashes the code sits after '[' in the piece before the region. "English -
                 // United States [en-US]" splits into "English ", " United States [en" and "US]",
@@ -626,7 +626,8 @@ namespace AlbeLix.Language
 
         /// <summary>
         /// Takes the first two characters after the last dash, so "en-US" and "... [en-US]" both
-        /// give "US". No dash, a null input or a last piece shorter than two characters gives "".
+        /// give "US"; a list entry with a script suffix, "... [sr-SP-Latn]", gives the region
+        /// "SP" before it. No dash, a null input or a piece shorter than two characters gives "".
         /// </summary>
         private string ExtractSubCulture(string language)
         {
@@ -634,7 +635,7 @@ namespace AlbeLix.Language
             {
                 if (!language.Contains("-")) return "";
                 var split = language.Split('-');
-                return split[split.Length - 1].Substring(0, 2);
+                return split[split.Length == 4 ? 2 : split.Length - 1].Substring(0, 2);
             }
             catch (Exception)
             {

@@ -14,9 +14,10 @@ namespace AlbeLix.Serialization
         public static bool Serialize(object o, string file)
         {
             XmlSerializer serializer = new XmlSerializer(o.GetType());
-            TextWriter textWriter = new StreamWriter(file);
-            serializer.Serialize(textWriter, o);
-            textWriter.Close();
+            using (TextWriter textWriter = new StreamWriter(file))
+            {
+                serializer.Serialize(textWriter, o);
+            }
 
             return true;
         }
@@ -27,11 +28,10 @@ namespace AlbeLix.Serialization
             // check for null.
             if (!File.Exists(file)) return null;
                 XmlSerializer serializer = new XmlSerializer(type);
-                TextReader textReader = new StreamReader(file);
-                var res = serializer.Deserialize(textReader);
-                textReader.Close();
-
-                return res;
+                using (TextReader textReader = new StreamReader(file))
+                {
+                    return serializer.Deserialize(textReader);
+                }
         }
     }
     

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using AlbeLix.Internet;
 using System;
+using System.Net;
 
 namespace AlbeLix.Social
 {
@@ -27,8 +28,8 @@ namespace AlbeLix.Social
         public override void ComposeUrl()
         {
             // The summary comes from the message. The description is not in the URL and only
-            // reaches the clipboard in Share. Values are inserted without URL encoding.
-            _shareUrl = string.Format("https://www.facebook.com/sharer/sharer.php?s=100&p[url]={0}&p[images][0]={1}&p[title]={2}&p[summary]={3}", _linkUrl, _imageUrl, _title, _message);
+            // reaches the clipboard in Share. Values are inserted URL encoded.
+            _shareUrl = string.Format("https://www.facebook.com/sharer/sharer.php?s=100&p[url]={0}&p[images][0]={1}&p[title]={2}&p[summary]={3}", WebUtility.UrlEncode(_linkUrl), WebUtility.UrlEncode(_imageUrl), WebUtility.UrlEncode(_title), WebUtility.UrlEncode(_message));
         }
     }
 }

@@ -1,5 +1,6 @@
 using AlbeLix.Internet;
 using System;
+using System.Net;
 
 namespace AlbeLix.Social
 {
@@ -22,7 +23,7 @@ namespace AlbeLix.Social
 
         public override void ComposeUrl()
         {
-            _shareUrl = string.Format("https://plus.google.com/share?url={0}", _linkUrl);
+            _shareUrl = string.Format("https://plus.google.com/share?url={0}", WebUtility.UrlEncode(_linkUrl));
         }
     }
 }

@@ -113,10 +113,10 @@ namespace AlbeLix.Social
         public void Share()
         {
             //Copy message/text to Clipboard
-            if (ShouldCopyMessageToClipboardOnClick && (this is GooglePlus || this is Facebook))
+            if (ShouldCopyMessageToClipboardOnClick && (this is GooglePlus || this is Facebook) && !string.IsNullOrEmpty(Description))
             {
-                // Clipboard.SetText needs an STA thread and throws for a null or empty
-                // description. Either case stops Share before the URL is opened.
+                // Clipboard.SetText needs an STA thread; without one Share stops before the URL
+                // is opened. A null or empty description is not copied.
                 Clipboard.SetText(Description); //=> we need to to this since Facebook and G+ aren't accepting Url parameters
                 CopiedDescriptionToClipboard = true;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using AlbeLix.Internet;
 
 namespace AlbeLix.Social
@@ -39,13 +40,13 @@ namespace AlbeLix.Social
             if (_isComposed) return;
 
             var formattedLink = linkUrl;
-            _facebookUrl = string.Format("https://www.facebook.com/sharer/sharer.php?s=100&p[url]={0}&p[images][0]={1}&p[title]={2}&p[summary]={3}", linkUrl, imageUrl, title, summary);
+            _facebookUrl = string.Format("https://www.facebook.com/sharer/sharer.php?s=100&p[url]={0}&p[images][0]={1}&p[title]={2}&p[summary]={3}", WebUtility.UrlEncode(linkUrl), WebUtility.UrlEncode(imageUrl), WebUtility.UrlEncode(title), WebUtility.UrlEncode(summary));
             // Only the summary is sent to Twitter; the link is not part of this URL.
-            _twitterUrl = string.Format("https://twitter.com/intent/tweet?text={0}", summary);
-            _googlePlusUrl = string.Format("https://plus.google.com/share?url={0}", linkUrl);
+            _twitterUrl = string.Format("https://twitter.com/intent/tweet?text={0}", WebUtility.UrlEncode(summary));
+            _googlePlusUrl = string.Format("https://plus.google.com/share?url={0}", WebUtility.UrlEncode(linkUrl));
 
-            if (formattedLink.Contains("http://")) formattedLink = formattedLink.Substring(7);
-            _tumblrUrl = string.Format("http://www.tumblr.com/share/link?url={0}&name={1}&description={2}", formattedLink, title, summary);
+            if (formattedLink.StartsWith("http://")) formattedLink = formattedLink.Substring(7);
+            _tumblrUrl = string.Format("http://www.tumblr.com/share/link?url={0}&name={1}&description={2}", WebUtility.UrlEncode(formattedLink), WebUtility.UrlEncode(title), WebUtility.UrlEncode(summary));
 
             _isComposed = true;
         }

@@ -1,5 +1,6 @@
 using AlbeLix.Internet;
 using System;
+using System.Net;
 
 namespace AlbeLix.Social
 {
@@ -18,16 +19,16 @@ namespace AlbeLix.Social
         {
             // Strips the scheme from _linkUrl itself, so the LinkUrl getter afterwards returns the
             // link without it. A null link throws here, including from the constructor.
-            if (_linkUrl.Contains("https://"))
+            if (_linkUrl.StartsWith("https://"))
             {
                 _linkUrl = _linkUrl.Substring(8);
             }
-            if (_linkUrl.Contains("http://"))
+            if (_linkUrl.StartsWith("http://"))
             {
                 _linkUrl = _linkUrl.Substring(7);
             }
 
-            _shareUrl = string.Format("http://www.tumblr.com/share/link?url={0}&name={1}&description={2}", _linkUrl, _title, _description);
+            _shareUrl = string.Format("http://www.tumblr.com/share/link?url={0}&name={1}&description={2}", WebUtility.UrlEncode(_linkUrl), WebUtility.UrlEncode(_title), WebUtility.UrlEncode(_description));
         }
     }
 }

@@ -1,5 +1,6 @@
 using AlbeLix.Internet;
 using System;
+using System.Net;
 
 namespace AlbeLix.Social
 {
@@ -15,9 +16,8 @@ namespace AlbeLix.Social
 
         public override void ComposeUrl()
         {
-            // Reads through the properties, which return the same fields. Values go in without URL
-            // encoding.
-            _shareUrl = string.Format("https://twitter.com/intent/tweet?text={0}&url={1}", Message, LinkUrl);
+            // Reads through the properties, which return the same fields. Values go in URL encoded.
+            _shareUrl = string.Format("https://twitter.com/intent/tweet?text={0}&url={1}", WebUtility.UrlEncode(Message), WebUtility.UrlEncode(LinkUrl));
         }
     }
 }

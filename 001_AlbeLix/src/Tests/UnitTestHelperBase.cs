@@ -150,9 +150,11 @@ namespace AlbeLix.Tests
               {
                   // A failed write only loses the file; the console output below is still
                   // produced.
-                  System.IO.StreamWriter file = System.IO.File.CreateText("problems.txt");
-                  file.Write(text);
-                  file.Flush();
+                  using (System.IO.StreamWriter file = System.IO.File.CreateText("problems.txt"))
+                  {
+                      file.Write(text);
+                      file.Flush();
+                  }
               }
               catch (Exception) { }// keine Zugriffsrechte
               // write into testresult

@@ -162,6 +162,7 @@ namespace AlbeLix.Tools
         /// </param>
         private static void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).DownloadFileCompleted -= wc_DownloadFileCompleted;
             if (e.Cancelled || e.Error != null || !File.Exists(_fontSetupPath))
             {
                 try
@@ -180,10 +181,22 @@ namespace AlbeLix.Tools
             }
 
             var process = new Process { StartInfo = { UseShellExecute = true, FileName = _fontSetupPath, CreateNoWindow = true } };
-            process.Start();
+            try
+            {
+                process.Start();
+            }
+            catch (Exception)
+            {
+                // a declined elevation prompt or a blocked file: nothing runs, but the caller is told
+                process.Dispose();
+                InvokeFinishedDownloadingAndExecutingFont(e);
+                return;
+            }
+
             InvokeFinishedDownloadingAndExecutingFont(e);
 
             process.WaitForExit();
+            process.Dispose();
         }
     }
 }
