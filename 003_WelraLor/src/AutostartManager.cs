@@ -50,8 +50,8 @@ namespace WelraLor
             this._applicationName = appName;
             // Only the directory is kept. SyncAutostart and SetStartupXP later rebuild the
             // executable as directory + appName + ".exe", so appName must match the executable's
-            // file name. For example, "C:\App\Foo.exe" with appName "Foo" becomes "C:\App\Foo.exe
-            // -m".
+            // file name. For example, "C:\App\Foo.exe" with appName "Foo" becomes "C:\App\Foo.exe"
+            // -m.
             this._executionPath = Path.GetDirectoryName(executionPath);
         }
 
@@ -139,19 +139,19 @@ namespace WelraLor
                     runKey = Registry.LocalMachine.OpenSubKey(RUN_REGKEY, true);
                     if (runKey != null)
                     {
-                        //set "[executable path] -m" as registry entry
+                        //set '"[executable path]" -m' as registry entry
                         if (this.ownParameter)
                         {
-                            // Here the path is stored as given and joined with the parameter by a
-                            // single space, with no quoting added.
-                            runKey.SetValue(AppName, this._executionPath + " " + this._parameter);
+                            // Here the path is stored as given, quoted, and joined with the parameter
+                            // by a single space.
+                            runKey.SetValue(AppName, "\"" + this._executionPath + "\" " + this._parameter);
                             runKey.Close();
                         }
                         else
                         {
                             var directoryName = this._executionPath;
                             var executable = Path.Combine(directoryName, _applicationName + ".exe");
-                            runKey.SetValue(AppName, executable + " -m");
+                            runKey.SetValue(AppName, "\"" + executable + "\" -m");
                             runKey.Close();;
                         }
                     }

@@ -87,8 +87,8 @@ namespace Security.Tests.WelraLor
                 using (var key = Registry.LocalMachine.OpenSubKey(RunKey))
                 {
                     Assert.Equal("kept", key.GetValue(name + "Old"));
-                    Assert.Equal(Path.Combine(dir, name + ".exe") + " -m", key.GetValue(name));
-                    Assert.Equal("/opt/own.exe -x", key.GetValue(name + "Own"));
+                    Assert.Equal("\"" + Path.Combine(dir, name + ".exe") + "\" -m", key.GetValue(name));
+                    Assert.Equal("\"/opt/own.exe\" -x", key.GetValue(name + "Own"));
                 }
                 Assert.True(manager.AutostartEnabled);
                 Assert.False(Directory.Exists(dir));
@@ -137,6 +137,37 @@ namespace Security.Tests.WelraLor
 
             scheduleTask.RemoveScheduleJob();
             Assert.False(ScheduleTask.StaticJobIsScheduled(name));
+        }
+
+        [Fact]
+        public void OnXpTheRunKeyQuotesAPathWithSpaces()
+        {
+            WindowsVersionInfo.Version = WindowsVersion.WinXP;
+            var created = Registry.LocalMachine.OpenSubKey(RunKey) == null;
+            Registry.LocalMachine.CreateSubKey(RunKey).Close();
+            try
+            {
+                new AutostartManager(name, "/opt/My App/" + name + ".exe").SyncAutostart(true);
+                new AutostartManager(name + "Own", "/opt/My App/own.exe", "-x").SyncAutostart(true);
+                using (var key = Registry.LocalMachine.OpenSubKey(RunKey))
+                {
+                    Assert.Equal("\"/opt/My App/" + name + ".exe\" -m", key.GetValue(name));
+                    Assert.Equal("\"/opt/My App/own.exe\" -x", key.GetValue(name + "Own"));
+                }
+            }
+            finally
+            {
+                using (var key = Registry.LocalMachine.OpenSubKey(RunKey, true))
+                {
+                    key.DeleteValue(name, false);
+                    key.DeleteValue(name + "Own", false);
+                    created &= key.ValueCount == 0;
+                }
+                if (created)
+                {
+                    Registry.LocalMachine.DeleteSubKey(RunKey, false);
+                }
+            }
         }
 
         [Theory]
