@@ -106,8 +106,7 @@ namespace WelraLor
                             var executable = Path.Combine(directoryName, _applicationName + ".exe");
                             autostartTask = new ScheduleTask(executable, this._applicationName, "-m");
                         }
-                        // CreateTask swallows its own errors, so a failed creation is not reported
-                        // to the caller.
+                        // A failed creation throws; only a SecurityException is ignored below.
                         autostartTask.CreateLogonTask();
                     }
                 }

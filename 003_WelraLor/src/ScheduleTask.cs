@@ -91,7 +91,7 @@ namespace WelraLor
             try
             {
                 // If creating the scheduler fails, st stays null. Instance members that use it
-                // would then throw, and only CreateTask's second try block catches that.
+                // would then throw.
                 st = new ScheduledTasks();
             }
             catch
@@ -220,11 +220,11 @@ namespace WelraLor
                 }
 
                 task.Save();
-                task.Close();
-
             }
-            catch
+            finally
             {
+                if (task != null)
+                    task.Close();
             }
         }
 

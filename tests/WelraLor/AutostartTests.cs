@@ -140,6 +140,15 @@ namespace Security.Tests.WelraLor
         }
 
         [Fact]
+        public void CreateTaskThatCannotBeSavedThrows()
+        {
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "file"), "");
+            ScheduledTasks.Folder = Path.Combine(dir, "file", "Tasks");
+            Assert.ThrowsAny<IOException>(() => new ScheduleTask("/opt/app.exe", name, "-m").CreateLogonTask());
+        }
+
+        [Fact]
         public void OnXpTheRunKeyQuotesAPathWithSpaces()
         {
             WindowsVersionInfo.Version = WindowsVersion.WinXP;
