@@ -330,6 +330,8 @@ namespace DrameLin
                         if (result == RegistrationCodeQualifier.KNOWN_APP_REQUEST)
                         {
                             ShowRegisteredSuccessfully(true, false);
+                            SaveUpdatedUserInfoToFile();
+                            return;
                         }
                         else if (result == RegistrationCodeQualifier.UP_LEVEL_APP_REQUEST)
                         {
