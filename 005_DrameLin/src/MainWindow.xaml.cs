@@ -249,13 +249,12 @@ namespace DrameLin
             // address, so this branch only shows a message when the handler runs some other way.
             if (m_registerButtonNew.IsEnabled)
             {
-                // Names come from the stored user info, not from the text boxes; only the email is
-                // taken from the input.
+                // The id comes from the stored user info; email and names are taken from the input.
                 CurrentUser = new AbUserInfo()
                 {
                     abid = m_lrm.UserInfo.abid,
-                    firstName = m_lrm.UserInfo.firstName,
-                    lastName = m_lrm.UserInfo.lastName,
+                    firstName = m_firstName.Text,
+                    lastName = m_lastName.Text,
                     email = m_email.Text
                 };
 
