@@ -16,14 +16,14 @@ namespace AbApi
             int orderY = 0;
             if (x.HasAttributes
                 && (x.Attribute("order") != null)
-                && (!string.IsNullOrWhiteSpace(x.Attribute("order").Value))
-                && int.TryParse(x.Attribute("order").Value, out orderX)
-                && y.HasAttributes
+                && (!string.IsNullOrWhiteSpace(x.Attribute("order").Value)))
+            {
+                int.TryParse(x.Attribute("order").Value, out orderX);
+            }
+            if (y.HasAttributes
                 && (y.Attribute("order") != null)
                 && (!string.IsNullOrWhiteSpace(y.Attribute("order").Value)))
             {
-                // orderY is read only when x parsed, so if x has no valid order both sides compare
-                // as 0 and the pair counts as equal.
                 int.TryParse(y.Attribute("order").Value, out orderY);
             }
             return orderX - orderY;

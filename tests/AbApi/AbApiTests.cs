@@ -131,8 +131,14 @@ namespace Security.Tests.AbApi
             var commands = XElement.Parse("<c><a order=\"3\"/><b order=\"-1\"/><e order=\"1\"/></c>").Elements().ToList();
             commands.Sort(new CommandComparison<object>());
             Assert.Equal("b e a", string.Join(" ", commands.Select(c => c.Name.LocalName)));
-            // without a valid order of its own, an element compares equal to any
-            Assert.Equal(0, new CommandComparison<object>().Compare(new XElement("a"), new XElement("b", new XAttribute("order", "5"))));
+        }
+
+        [Fact]
+        public void AnElementWithoutOrderCountsAsZeroAgainstAnOrderedOne()
+        {
+            var comparer = new CommandComparison<object>();
+            Assert.True(comparer.Compare(new XElement("a"), new XElement("b", new XAttribute("order", "5"))) < 0);
+            Assert.True(comparer.Compare(new XElement("b", new XAttribute("order", "-5")), new XElement("a")) < 0);
         }
 
         [Fact]
