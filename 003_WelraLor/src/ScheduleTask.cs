@@ -38,6 +38,8 @@ namespace WelraLor
                 {
                     return false;
                 }
+                if (task != null)
+                    task.Close();
                 return task != null;
             }
         }
@@ -58,6 +60,8 @@ namespace WelraLor
                 return false;
             }
 
+            if (task != null)
+                task.Close();
             return task != null;
         }
 
@@ -112,12 +116,13 @@ namespace WelraLor
                 return null;
             }
 
-            // Only the first trigger is described, and a task with no triggers is not handled
-            // here.
-            if (task == null || task.Triggers[0] == null)
+            // Only the first trigger is described; a task with no triggers has no description.
+            if (task == null)
                 return null;
 
-            return task.Triggers[0].ToString();
+            string info = task.Triggers.Count == 0 || task.Triggers[0] == null ? null : task.Triggers[0].ToString();
+            task.Close();
+            return info;
         }
 
         public DateTime? GetNextRunTime()
@@ -135,11 +140,11 @@ namespace WelraLor
             if (task == null)
                 return null;
 
-            // A logon trigger has no fixed time, so no run time is reported for it.
-            if (task.Triggers[0].GetType() == typeof(OnLogonTrigger))
-                return null;
-
-            return task.NextRunTime;
+            // A logon trigger has no fixed time, so no run time is reported for it, nor for a task
+            // without triggers.
+            DateTime? nextRunTime = task.Triggers.Count == 0 || task.Triggers[0].GetType() == typeof(OnLogonTrigger) ? (DateTime?)null : task.NextRunTime;
+            task.Close();
+            return nextRunTime;
         }
 
         public DateTime? GetMostRecentRunTime()
@@ -158,10 +163,9 @@ namespace WelraLor
                 return null;
 
 
-            if (task.Triggers[0].GetType() == typeof(OnLogonTrigger))
-                return null;
-
-            return task.GetMostRecentRunTime();
+            DateTime? mostRecentRunTime = task.Triggers.Count > 0 && task.Triggers[0].GetType() == typeof(OnLogonTrigger) ? (DateTime?)null : task.GetMostRecentRunTime();
+            task.Close();
+            return mostRecentRunTime;
         }
 
         public void CreateTask(Trigger trigger)
