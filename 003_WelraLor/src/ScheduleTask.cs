@@ -92,15 +92,8 @@ namespace WelraLor
             this.comment = comment;
 
 
-            try
-            {
-                // If creating the scheduler fails, st stays null. Instance members that use it
-                // would then throw.
-                st = new ScheduledTasks();
-            }
-            catch
-            {
-            }
+            // If creating the scheduler fails, so does the constructor.
+            st = new ScheduledTasks();
         }
 
 
