@@ -155,10 +155,18 @@ namespace WelraLor
                         }
                     }
                 }
+                else if (runKey != null)
+                {
+                    runKey.Close();
+                }
             }
             //Disable Autostart
             else
             {
+                if (runKey != null)
+                {
+                    runKey.Close();
+                }
                 runKey = Registry.LocalMachine.OpenSubKey(RUN_REGKEY, true);
 
                 if (runKey != null)
@@ -183,9 +191,14 @@ namespace WelraLor
             // executable.
             if (runKey != null && runKey.GetValue(AppName) != null)
             {
+                runKey.Close();
                 return true;
             }
 
+            if (runKey != null)
+            {
+                runKey.Close();
+            }
             return false;
         }
     }
