@@ -210,9 +210,9 @@ namespace AbFlexTrans {
                 log.Info("Analyzing File: " + info.Name);
 
                 XmlSerializer ser = new XmlSerializer(typeof(LanguageInfo));
-                StreamReader sr = info.OpenText();
-                LanguageInfo li = ser.Deserialize(sr) as LanguageInfo;
-                sr.Close();
+                LanguageInfo li;
+                using (StreamReader sr = info.OpenText())
+                    li = ser.Deserialize(sr) as LanguageInfo;
 
                 // Name and directory are stored so WriteToFile(li) can write back to the same
                 // file.
@@ -542,9 +542,8 @@ namespace AbFlexTrans {
 
             XmlSerializer ser = new XmlSerializer(typeof(LanguageInfo));
             // StreamWriter creates the file or overwrites it.
-            TextWriter Filestream = new StreamWriter(filename);
-            ser.Serialize(Filestream, li);
-            Filestream.Close();
+            using (TextWriter Filestream = new StreamWriter(filename))
+                ser.Serialize(Filestream, li);
             return true;
         }
     }
