@@ -224,9 +224,9 @@ namespace ZenviRio.Managers.Impl
                     { 
                         entries = (List<SettingEntry>)SerializationHelper.Deserialize(entries.GetType(), n);
                     }
-                    catch (Exception)
+                    catch (Exception retryException)
                     {
-                        logger.Error("Error when reading setting values for " + applicationName + " for another time: " + e, e);
+                        logger.Error("Error when reading setting values for " + applicationName + " for another time: " + retryException, retryException);
                     }
                     
                     // Returns false even if the retry worked, because the first read failed.
