@@ -17,7 +17,7 @@ namespace AbApi
             get
             {
                 // The language-change handler is attached only on the first read. Later
-                // ResetInstance calls replace the instance without adding handlers.
+                // ResetInstance calls refill the same instance without adding handlers.
                 if (_instance == null)
                 {
                     ResetInstance();
@@ -35,11 +35,12 @@ namespace AbApi
         }
 
         /// <summary>
-        /// Builds a fresh instance with texts for the current language and notifies bindings.
+        /// Fills the instance (built on first use) with texts for the current language and notifies
+        /// bindings.
         /// </summary>
         public static void ResetInstance()
         {
-            _instance = new LanguageStrings();
+            _instance = _instance ?? new LanguageStrings();
             BelbeTia.LanguageFactory.FillInstance(typeof(LanguageStrings), _instance, Prefix);
             _instance.NotifyAllPropertyChanged();
         }
