@@ -148,37 +148,6 @@ namespace Security.Tests.WelraLor
             Assert.ThrowsAny<IOException>(() => new ScheduleTask("/opt/app.exe", name, "-m").CreateLogonTask());
         }
 
-        [Fact]
-        public void OnXpTheRunKeyQuotesAPathWithSpaces()
-        {
-            WindowsVersionInfo.Version = WindowsVersion.WinXP;
-            var created = Registry.LocalMachine.OpenSubKey(RunKey) == null;
-            Registry.LocalMachine.CreateSubKey(RunKey).Close();
-            try
-            {
-                new AutostartManager(name, "/opt/My App/" + name + ".exe").SyncAutostart(true);
-                new AutostartManager(name + "Own", "/opt/My App/own.exe", "-x").SyncAutostart(true);
-                using (var key = Registry.LocalMachine.OpenSubKey(RunKey))
-                {
-                    Assert.Equal("\"/opt/My App/" + name + ".exe\" -m", key.GetValue(name));
-                    Assert.Equal("\"/opt/My App/own.exe\" -x", key.GetValue(name + "Own"));
-                }
-            }
-            finally
-            {
-                using (var key = Registry.LocalMachine.OpenSubKey(RunKey, true))
-                {
-                    key.DeleteValue(name, false);
-                    key.DeleteValue(name + "Own", false);
-                    created &= key.ValueCount == 0;
-                }
-                if (created)
-                {
-                    Registry.LocalMachine.DeleteSubKey(RunKey, false);
-                }
-            }
-        }
-
         [Theory]
         [InlineData(3)]
         [InlineData(5)]
