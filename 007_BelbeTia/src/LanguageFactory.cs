@@ -297,7 +297,7 @@ namespace BelbeTia
                         
 						if (defaultValueAttributes.Length == 1)
 						{
-							if (originalLanguageFile.LanguageCultureName == "en")
+							if (originalLanguageFile.LanguageCultureName != "de")
 							{
 								var valueFromAttrib = (string) ((DefaultValueAttribute) defaultValueAttributes[0]).Value;
 								if (oldEntry != valueFromAttrib)

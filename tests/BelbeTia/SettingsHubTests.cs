@@ -232,5 +232,13 @@ namespace Security.Tests.BelbeTia
             Assert.Equal("kept", preserved.GetEntry("Other"));
             Assert.Equal("Übersetzt", preserved.GetEntry("TitleImmutable"));
         }
+
+        [Fact]
+        public void FrenchLanguageFileIsRebuiltFromTheEnglishDefaults()
+        {
+            Write("fr.lang", "French [fr]", "Farewell", "Au revoir");
+            LanguageFactory.OverWriteLanguageFile(typeof(Strings), dir + "fr.lang", dir + "new.lang");
+            Assert.Equal("Bye", Flex.LoadFromFile(dir + "new.lang").GetEntry("Farewell"));
+        }
     }
 }
