@@ -132,5 +132,14 @@ namespace Security.Tests.MainProgram
             var getArguments = typeof(ShortcutWatcher).GetMethod("GetArguments", BindingFlags.NonPublic | BindingFlags.Static);
             Assert.Equal("-url http://watched.example", getArguments.Invoke(null, new object[] { new FileInfo(lnk) }));
         }
+
+        [Fact]
+        public void ShortcutWatcherPassesOverAShortcutItCannotReadYet()
+        {
+            _env.WriteFile(Path.Combine(_env.Dir, "Google Chrome.lnk"));
+            var onChanged = typeof(ShortcutWatcher).GetMethod("WatcherOnCreated", BindingFlags.NonPublic | BindingFlags.Static);
+            onChanged.Invoke(null, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Changed, _env.Dir, "Google Chrome.lnk") });
+        }
+
     }
 }

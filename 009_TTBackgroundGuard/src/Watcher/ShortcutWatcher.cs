@@ -67,8 +67,19 @@ namespace TTBackgroundGuard.Watcher
 
         private static string GetArguments(FileInfo file)
         {
-            WshShell shell = new WshShell();
-            string arguments = ((IWshShortcut)shell.CreateShortcut(file.FullName)).Arguments;
+            string arguments;
+            try
+            {
+                WshShell shell = new WshShell();
+                arguments = ((IWshShortcut)shell.CreateShortcut(file.FullName)).Arguments;
+            }
+            catch (Exception ex)
+            {
+                // A shortcut still being written or already gone counts as no arguments; a later
+                // change event reads it again.
+                G.log(ex);
+                return null;
+            }
 
             // Whitespace-only arguments are returned as null, which counts as no arguments.
             return !string.IsNullOrWhiteSpace(arguments) ? arguments : null;
