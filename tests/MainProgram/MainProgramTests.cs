@@ -141,5 +141,29 @@ namespace Security.Tests.MainProgram
             onChanged.Invoke(null, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Changed, _env.Dir, "Google Chrome.lnk") });
         }
 
+        [Fact]
+        public void ChromeWatcherSeesThePreferencesRewrittenInPlace()
+        {
+            var appPaths = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\App Paths\chrome.exe";
+            RegistryHelper.CreateRegKey(appPaths).Close();
+            _env.DeleteKeyAtEnd(appPaths);
+            var preferences = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Google", "Chrome", "User Data", "Default", "Preferences");
+            _env.WriteFile(preferences, "{\"homepage\": \"http://old.example\"}");
+            var watcher = new ChromeHomepageWatcher();
+            var lastHomepage = typeof(ChromeHomepageWatcher).GetProperty("LastHomepage", BindingFlags.NonPublic | BindingFlags.Instance);
+            watcher.Start();
+            try
+            {
+                File.WriteAllText(preferences, "{\"homepage\": \"http://new.example\"}");
+                var until = DateTime.Now.AddSeconds(10);
+                while ((string)lastHomepage.GetValue(watcher) != "http://new.example" && DateTime.Now < until)
+                    Thread.Sleep(100);
+                Assert.Equal("http://new.example", lastHomepage.GetValue(watcher));
+            }
+            finally
+            {
+                watcher.Stop();
+            }
+        }
     }
 }

@@ -40,9 +40,9 @@ namespace TTBackgroundGuard.Watcher
             fileSystemWatcher.Path = filePath;
             fileSystemWatcher.Filter = "*Preferences*";
             fileSystemWatcher.IncludeSubdirectories = false;
-            // Only Created is subscribed, so a notification needs a file matching *Preferences* to
-            // be created, not only rewritten.
+            // Created and Changed, so a preferences file rewritten in place is noticed too.
             fileSystemWatcher.Created += FileSystemWatcherOnChanged;
+            fileSystemWatcher.Changed += FileSystemWatcherOnChanged;
             fileSystemWatcher.EnableRaisingEvents = true;
             G.log($"{WatcherName} started!");
         }
