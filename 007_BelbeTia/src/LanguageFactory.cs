@@ -345,7 +345,7 @@ namespace BelbeTia
                         {
                             if (string.IsNullOrEmpty(newLanguageFile.GetEntry(one.Key))) // #IMMUTABLE
                             {
-                                newLanguageFile.Entries.Add(one.Key, one.Value);
+                                newLanguageFile.Entries[one.Key] = one.Value;
                             }
                         }
                         else
@@ -402,7 +402,7 @@ namespace BelbeTia
                         {
                             if (string.IsNullOrEmpty(info.GetEntry(one.Key))) // #IMMUTABLE
                             {
-                                info.Entries.Add(one.Key, one.Value);
+                                info.Entries[one.Key] = one.Value;
                             }
                         }
                         else
@@ -427,8 +427,15 @@ namespace BelbeTia
 			
 			StreamReader s_reader = info.OpenText();
 			XmlReaderSettings readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-			LanguageInfo LangInfo = serializer.Deserialize(XmlReader.Create(s_reader, readerSettings)) as LanguageInfo;
-			s_reader.Close();
+			LanguageInfo LangInfo;
+			try
+			{
+				LangInfo = serializer.Deserialize(XmlReader.Create(s_reader, readerSettings)) as LanguageInfo;
+			}
+			finally
+			{
+				s_reader.Close();
+			}
 			
 			LangInfo.FileName = info.Name;
 			LangInfo.FilePath = info.DirectoryName;
