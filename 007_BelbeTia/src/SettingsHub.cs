@@ -54,7 +54,7 @@ namespace BelbeTia
             {
             get
                 {
-                if (_sk == null)
+                if (!_skReady)
                 {
                     lock (_skLock)
                     {
@@ -122,6 +122,7 @@ namespace BelbeTia
                             // Both keys are written on every first access per process, so the
                             // events fire only once per version or license change across runs.
                             _sk.SetEntry("SettingKey_latestInitializedLicense", newLicense);
+                            _skReady = true;
                         }
                     }// end lock
                 }
@@ -135,11 +136,18 @@ namespace BelbeTia
                 lock (_skLock)
                 {
                     _sk = value;
+                    _skReady = value != null;
                 }
                 }
             }
 
         private static readonly object _skLock = new object();
+
+        /// <summary>
+        /// True once Keeper's initialisation has finished; until then every reader takes the lock,
+        /// so other threads wait for it instead of using a keeper that is still being set up.
+        /// </summary>
+        private static volatile bool _skReady;
 
         private static void DeleteDownloadedLangFiles()
         {
@@ -676,9 +684,7 @@ namespace BelbeTia
             {
                 string methodName = callingStackFrame.GetMethod().Name;
                 int lineNumber = callingStackFrame.GetFileLineNumber();
-                // GetType on the StackFrame yields the StackFrame type, not the caller's declaring
-                // type.
-                Type type = callingStackFrame.GetType();
+                Type type = callingStackFrame.GetMethod().DeclaringType;
                 // Line number 0 means no debug symbols are available, so the shorter format
                 // without line and type is used.
                 if (lineNumber == 0)
