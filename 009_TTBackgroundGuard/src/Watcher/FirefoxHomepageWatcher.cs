@@ -85,7 +85,10 @@ namespace TTBackgroundGuard.Watcher
             foreach (var fileSystemWatcher in _watcherList)
             {
                 fileSystemWatcher.EnableRaisingEvents = false;
+                fileSystemWatcher.Dispose();
             }
+            // Start creates new watchers.
+            _watcherList.Clear();
             G.log($"{WatcherName} stopped!");
         }
     }

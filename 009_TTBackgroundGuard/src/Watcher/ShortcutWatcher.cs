@@ -96,7 +96,10 @@ namespace TTBackgroundGuard.Watcher
             foreach (var watcher in _watcherList)
             {
                 watcher.EnableRaisingEvents = false;
+                watcher.Dispose();
             }
+            // Start creates new watchers.
+            _watcherList.Clear();
             G.log($"{WatcherName} stopped");
         }
     }
