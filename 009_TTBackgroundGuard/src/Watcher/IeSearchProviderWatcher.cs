@@ -77,12 +77,16 @@ namespace TTBackgroundGuard.Watcher
             // Only names missing from the baseline count; removals produce no entries. The
             // baseline is never updated, so a kept provider shows up again on every later change
             // to the key.
-            var providerDifference = readSearchProvider(RegistryHelper.OpenRegKey(eventArgs.RegKey, false)).Except(_searchProvider[eventArgs.RegKey]);
+            IEnumerable<string> providerDifference;
+            using (var searchProviderKey = RegistryHelper.OpenRegKey(eventArgs.RegKey, false))
+            {
+                providerDifference = readSearchProvider(searchProviderKey).Except(_searchProvider[eventArgs.RegKey]);
+            }
             foreach (var providerName in providerDifference.ToList())
             {
                 var providerKey = eventArgs.RegKey + "\\" + providerName;
-                // Reads DisplayName for the balloon; it is null when the value is missing or not a
-                // string.
+                // Reads DisplayName for the balloon; it is null when the key or value is missing or
+                // not a string.
                 var providerInsensitiveName = readProviderName(providerKey);
 
                 G.log($"{WatcherName}: Search Provider \"{providerInsensitiveName}\" added!!!");
@@ -99,7 +103,10 @@ namespace TTBackgroundGuard.Watcher
 
         private string readProviderName(string providerKey)
         {
-            return RegistryHelper.OpenRegKey(providerKey, false).GetValue("DisplayName") as string;
+            using (var key = RegistryHelper.OpenRegKey(providerKey, false))
+            {
+                return key?.GetValue("DisplayName") as string;
+            }
         }
 
         public void Stop()
