@@ -66,17 +66,21 @@ namespace TTBackgroundGuard.Utils
 
         public static void NotifyShortcutChanged(BrowserType browserType, string file, string arguments, Action revertDelegate)
         {
-            // Also guards against the several Changed events one shortcut write can raise.
-            if (_shortcuts.Contains(file))
+            // Also guards against the several Changed events one shortcut write can raise. Locked,
+            // since watcher threads add while the UI thread removes.
+            lock (_shortcuts)
             {
-                return;
+                if (_shortcuts.Contains(file))
+                {
+                    return;
+                }
+                _shortcuts.Add(file);
             }
-            _shortcuts.Add(file);
             var model = new ShortcutChangedModel(browserType, file, arguments)
             {
                 ButtonCommand = new DelegateCommand(o =>
                 {
-                    _shortcuts.Remove(file);
+                    lock (_shortcuts) _shortcuts.Remove(file);
                     revertDelegate.Invoke();
                     MalwareTerminator.C.N.CloseBalloon();
                 })
@@ -87,7 +91,7 @@ namespace TTBackgroundGuard.Utils
             var OldCommand = model.CloseCommand;
             model.CloseCommand = new DelegateCommand(o =>
             {
-                _shortcuts.Remove(file);
+                lock (_shortcuts) _shortcuts.Remove(file);
                 OldCommand.Execute(o);
             });
             
