@@ -121,6 +121,7 @@ namespace MalwareTerminator.Scanner
                     var ffRegPlugin = new FirefoxRegPlugin(regKey.Name, id);
                     CrapSource.Instance.AddUnwantedStuff(def, ffRegPlugin);
                 }
+                regKey.Close();
             }
         }
 

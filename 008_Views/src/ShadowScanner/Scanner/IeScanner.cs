@@ -101,7 +101,8 @@ namespace MalwareTerminator.Scanner
                         G.log("Exception in line CurrentUserClsidSubKeyList = currentUserClsidRegKey.GetSubKeyNames(); " + e);
                     }
                 }
-                // The root key is closed, but the opened CLSID subkey is left open.
+                // The opened CLSID subkey and the root key are closed.
+                currentUserClsidRegKey?.Close();
                 currentUserClsidRootRegKey.Close();
    
                 // The HKLM CLSID list is fetched through an admin command, presumably because
@@ -180,6 +181,7 @@ namespace MalwareTerminator.Scanner
                         }
                     }
                 }
+                pluginKey.Close();
             }
         }
 
@@ -215,6 +217,7 @@ namespace MalwareTerminator.Scanner
                         }
                     }
                 }
+                pluginKey.Close();
             }
         }
 
@@ -226,15 +229,19 @@ namespace MalwareTerminator.Scanner
                 // every match gives its own finding.
                 RegistryKey searchKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\SearchScopes\");
                 FindSearchScopeInKey(def, searchKey);
+                searchKey?.Close();
 
                 RegistryKey searchKeyLm = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer\SearchScopes\");
                 FindSearchScopeInKey(def, searchKeyLm);
+                searchKeyLm?.Close();
 
                 RegistryKey searchKeyWow = Registry.CurrentUser.OpenSubKey(@"Software\Wow6432Node\Microsoft\Internet Explorer\SearchScopes\");
                 FindSearchScopeInKey(def, searchKeyWow);
+                searchKeyWow?.Close();
 
                 RegistryKey searchKeyWowLm = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Internet Explorer\SearchScopes\");
                 FindSearchScopeInKey(def, searchKeyWowLm);
+                searchKeyWowLm?.Close();
             }
         }
 
@@ -260,6 +267,7 @@ namespace MalwareTerminator.Scanner
                         var ieSearchProvider = new IESearchProvider(key.Name);
                         CrapSource.Instance.AddUnwantedStuff(def, ieSearchProvider);
                     }
+                    key.Close();
                 }
             }
         }

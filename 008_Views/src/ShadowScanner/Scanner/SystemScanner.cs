@@ -151,8 +151,10 @@ namespace MalwareTerminator.Scanner
                         continue;
                     }
                     G.log("Found unwanted AppCertDll entry for " + def.Name);
+                    rk.Close();
                     return true;
                 }
+                rk.Close();
             }
             return false;
         }
