@@ -68,14 +68,18 @@ namespace MalwareTerminator.Views.ViewModel
         {
             IsScanning = true;
             _scanner = new AutostartScanner();
-            // Each call creates a new scanner, and every scanner keeps this handler, so whichever
-            // scan finishes last sets AutoStartList.
+            // Each call creates a new scanner; only the latest one's result is taken, so an older
+            // scan that finishes later neither ends IsScanning early nor brings back its list.
             _scanner.ScannerCompleted += FinishedScanner;
             _scanner.Scan();
         }
 
         private void FinishedScanner(CrapScanner sender)
         {
+            if (sender != _scanner)
+            {
+                return;
+            }
             var typedSender = sender as AutostartScanner;
             if (typedSender != null)
             {
