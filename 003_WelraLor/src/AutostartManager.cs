@@ -155,18 +155,15 @@ namespace WelraLor
                         }
                     }
                 }
-                else if (runKey != null)
+                else
                 {
-                    runKey.Close();
+                    runKey?.Close();
                 }
             }
             //Disable Autostart
             else
             {
-                if (runKey != null)
-                {
-                    runKey.Close();
-                }
+                runKey?.Close();
                 runKey = Registry.LocalMachine.OpenSubKey(RUN_REGKEY, true);
 
                 if (runKey != null)
@@ -189,17 +186,9 @@ namespace WelraLor
 
             // Only the presence of the value is checked, not whether it points to the current
             // executable.
-            if (runKey != null && runKey.GetValue(AppName) != null)
-            {
-                runKey.Close();
-                return true;
-            }
-
-            if (runKey != null)
-            {
-                runKey.Close();
-            }
-            return false;
+            var enabled = runKey != null && runKey.GetValue(AppName) != null;
+            runKey?.Close();
+            return enabled;
         }
     }
 }

@@ -180,23 +180,23 @@ namespace AlbeLix.Tools
                 return;
             }
 
-            var process = new Process { StartInfo = { UseShellExecute = true, FileName = _fontSetupPath, CreateNoWindow = true } };
-            try
+            using (var process = new Process { StartInfo = { UseShellExecute = true, FileName = _fontSetupPath, CreateNoWindow = true } })
             {
-                process.Start();
-            }
-            catch (Exception)
-            {
-                // a declined elevation prompt or a blocked file: nothing runs, but the caller is told
-                process.Dispose();
+                try
+                {
+                    process.Start();
+                }
+                catch (Exception)
+                {
+                    // a declined elevation prompt or a blocked file: nothing runs, but the caller is told
+                    InvokeFinishedDownloadingAndExecutingFont(e);
+                    return;
+                }
+
                 InvokeFinishedDownloadingAndExecutingFont(e);
-                return;
+
+                process.WaitForExit();
             }
-
-            InvokeFinishedDownloadingAndExecutingFont(e);
-
-            process.WaitForExit();
-            process.Dispose();
         }
     }
 }
