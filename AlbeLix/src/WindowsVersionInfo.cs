@@ -18,7 +18,7 @@ namespace AlbeLix
         static WindowsVersionInfo()
         {
 
-            string productType = string.Empty;
+            string otherTypeDescription = string.Empty;
             string myVersion = string.Empty;
             string csdversion = null;
             ushort osType = 0;
@@ -31,7 +31,7 @@ namespace AlbeLix
                 using (ManagementObjectCollection results = os.Get())
                 foreach (ManagementBaseObject wmi in results)
                 {
-                    productType = wmi["OtherTypeDescription"] != null ? wmi["OtherTypeDescription"].ToString() : null;
+                    otherTypeDescription = wmi["OtherTypeDescription"] != null ? wmi["OtherTypeDescription"].ToString() : null;
                     myVersion = wmi["Version"].ToString();
                     csdversion = wmi["CSDVersion"] != null ? wmi["CSDVersion"].ToString() : null;
                     osType = ushort.Parse(wmi["OSType"].ToString());
@@ -116,9 +116,9 @@ namespace AlbeLix
                 // pack apply.
                 VersionString = VersionString + ", " + Bitness().ToString();
 
-                if (!String.IsNullOrEmpty(productType))
+                if (!String.IsNullOrEmpty(otherTypeDescription))
                 {
-                    VersionString = VersionString + ", Revision " + productType;
+                    VersionString = VersionString + ", Revision " + otherTypeDescription;
                 }
 
                 if (!String.IsNullOrEmpty(csdversion))

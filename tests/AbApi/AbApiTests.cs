@@ -121,7 +121,7 @@ namespace Security.Tests.AbApi
     }
 
     /// <summary>
-    /// J18: the AbApi helpers.
+    /// The AbApi helpers.
     /// </summary>
     public class AbApiHelperTests
     {

@@ -21,9 +21,9 @@ namespace AlbeLix.Encryption
         /// <returns>the complet bcrypted hash to store</returns>
         public static string SimpleBcryptHash(string tobehashed, int complexity = 4, string salt = "SaltPlaceholder0000000")
         {
-            // setting seed for bcrypt base64 salt with fixed salt
-            var seed = (complexity < 10 ? "$2a$0" : "$2a$") + complexity + "$" + salt;
-            return BCrypt.BCrypt.HashPassword(tobehashed, seed);
+            // the full bcrypt salt: version, cost and the fixed salt
+            var fullSalt = (complexity < 10 ? "$2a$0" : "$2a$") + complexity + "$" + salt;
+            return BCrypt.BCrypt.HashPassword(tobehashed, fullSalt);
         }
 
         /// <summary>

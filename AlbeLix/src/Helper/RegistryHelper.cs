@@ -84,14 +84,14 @@ namespace AlbeLix.Helper
                 return null;
             }
 
-            var splitStep = entry.Split('\\');
-            var backToList = new List<string>();
-            foreach (var step in splitStep)
+            var pathParts = entry.Split('\\');
+            var pathSteps = new List<string>();
+            foreach (var step in pathParts)
             {
-                backToList.Add(step);
+                pathSteps.Add(step);
             }
 
-            return RecursivelyFollowPath(baseKey, backToList, valueMatchCondition);
+            return RecursivelyFollowPath(baseKey, pathSteps, valueMatchCondition);
         }
 
         /// <summary>
@@ -113,12 +113,12 @@ namespace AlbeLix.Helper
                 steps.Add(step);
             }
 
-            var backToList = new List<RegistryValue>();
+            var results = new List<RegistryValue>();
             try
             {
                 if (steps.Count == 0)
                 {
-                    return backToList;
+                    return results;
                 }
 
                 var nextMask = steps[0];
@@ -131,7 +131,7 @@ namespace AlbeLix.Helper
                         foreach (var subkey in GetMatchingSubkeys(key, nextMask))
                         {
                             var nextLevel = key.OpenSubKey(subkey);
-                            backToList.AddRange(RecursivelyFollowPath(nextLevel, steps, valueMatchCondition));
+                            results.AddRange(RecursivelyFollowPath(nextLevel, steps, valueMatchCondition));
                         }
                     }
                     else
@@ -139,7 +139,7 @@ namespace AlbeLix.Helper
                         var nextLevel = key.OpenSubKey(nextMask);
                         if (nextLevel != null)
                         {
-                            backToList.AddRange(RecursivelyFollowPath(nextLevel, steps, valueMatchCondition));
+                            results.AddRange(RecursivelyFollowPath(nextLevel, steps, valueMatchCondition));
                         }
                     }
                 }
@@ -174,7 +174,7 @@ namespace AlbeLix.Helper
 
                                 if (isValueMatchesCondition)
                                 {
-                                    backToList.Add(new RegistryValue(key, valueName, valueString, key.GetValueKind(valueName)));
+                                    results.Add(new RegistryValue(key, valueName, valueString, key.GetValueKind(valueName)));
                                 }
                             }
                         }
@@ -185,7 +185,7 @@ namespace AlbeLix.Helper
             {
             }
 
-            return backToList;
+            return results;
         }
 
         /// <summary>
@@ -244,33 +244,33 @@ namespace AlbeLix.Helper
                 return null;
             }
 
-            foreach (var ss in key.GetValueNames())
+            foreach (var name in key.GetValueNames())
             {
-                if (ss.Equals(valueName))
+                if (name.Equals(valueName))
                 {
-                    var qv = key.GetValue(ss);
+                    var value = key.GetValue(name);
                     if (!string.IsNullOrEmpty(valueContains))
                     {
-                        if (qv.ToString().Contains(valueContains))
+                        if (value.ToString().Contains(valueContains))
                         {
-                            return qv;
+                            return value;
                         }
                     }
                     else
                     {
-                        return qv;
+                        return value;
                     }
                 }
             }
 
-            foreach (var ss in key.GetSubKeyNames())
+            foreach (var subKeyName in key.GetSubKeyNames())
             {
-                using (var subKey = key.OpenSubKey(ss))
+                using (var subKey = key.OpenSubKey(subKeyName))
                 {
-                    var vv = GetRegistryValue(subKey, valueName, valueContains);
-                    if (vv != null)
+                    var foundValue = GetRegistryValue(subKey, valueName, valueContains);
+                    if (foundValue != null)
                     {
-                        return vv;
+                        return foundValue;
                     }
                 }
             }

@@ -27,10 +27,10 @@ namespace AlbeLix.Tools.Application
         /// </returns>
         private static bool CheckPortable()
         {
-            var isPortableFile = Path.Combine(GetAppDirectory(), "garderix.txt");
-            if (File.Exists(isPortableFile) && 
-                !isPortableFile.Contains(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)) &&
-                !isPortableFile.Contains(ProgramFilesx86()))
+            var portableFilePath = Path.Combine(GetAppDirectory(), "garderix.txt");
+            if (File.Exists(portableFilePath) && 
+                !portableFilePath.Contains(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)) &&
+                !portableFilePath.Contains(ProgramFilesx86()))
             {
                 return true;
             }
