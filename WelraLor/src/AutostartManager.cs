@@ -102,8 +102,7 @@ namespace WelraLor
                         }
                         else
                         {
-                            var directoryName = this._executionPath;
-                            var executable = Path.Combine(directoryName, _applicationName + ".exe");
+                            var executable = Path.Combine(this._executionPath, _applicationName + ".exe");
                             autostartTask = new ScheduleTask(executable, this._applicationName, "-m");
                         }
                         // A failed creation throws; only a SecurityException is ignored below.
@@ -148,10 +147,9 @@ namespace WelraLor
                         }
                         else
                         {
-                            var directoryName = this._executionPath;
-                            var executable = Path.Combine(directoryName, _applicationName + ".exe");
+                            var executable = Path.Combine(this._executionPath, _applicationName + ".exe");
                             runKey.SetValue(AppName, "\"" + executable + "\" -m");
-                            runKey.Close();;
+                            runKey.Close();
                         }
                     }
                 }

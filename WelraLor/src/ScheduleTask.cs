@@ -18,10 +18,10 @@ namespace WelraLor
     public class ScheduleTask
     {
 
-        private TaskScheduler.ScheduledTasks st;
+        private TaskScheduler.ScheduledTasks scheduler;
         private String applicationPath;
         private String taskName;
-        private String comment;
+        private String parameters;
 
         public bool JobIsScheduled
         {
@@ -32,7 +32,7 @@ namespace WelraLor
                 {
                     // OpenTask may return null or throw ArgumentException for an unknown name.
                     // Both cases count as not scheduled.
-                    task = st.OpenTask(taskName);
+                    task = scheduler.OpenTask(taskName);
                 }
                 catch (ArgumentException)
                 {
@@ -78,22 +78,22 @@ namespace WelraLor
 
         public void RemoveScheduleJob()
         {
-            this.st.DeleteTask(taskName);
+            this.scheduler.DeleteTask(taskName);
         }
 
 
-        public ScheduleTask(string applicationPath, string taskName, string comment)
+        public ScheduleTask(string applicationPath, string taskName, string parameters)
         {
             this.applicationPath = applicationPath;
             if (taskName.EndsWith(".exe")) {
 				throw new ArgumentException("taskName must not end with \".exe\".");
 			}
             this.taskName = taskName;
-            this.comment = comment;
+            this.parameters = parameters;
 
 
             // If creating the scheduler fails, so does the constructor.
-            st = new ScheduledTasks();
+            scheduler = new ScheduledTasks();
         }
 
 
@@ -102,7 +102,7 @@ namespace WelraLor
             Task task;
             try
             {
-                task = st.OpenTask(taskName);
+                task = scheduler.OpenTask(taskName);
             }
             catch (ArgumentException)
             {
@@ -123,7 +123,7 @@ namespace WelraLor
             Task task;
             try
             {
-                task = st.OpenTask(taskName);
+                task = scheduler.OpenTask(taskName);
             }
             catch (ArgumentException)
             {
@@ -145,7 +145,7 @@ namespace WelraLor
             Task task;
             try
             {
-                task = st.OpenTask(taskName);
+                task = scheduler.OpenTask(taskName);
             }
             catch (ArgumentException)
             {
@@ -182,11 +182,11 @@ namespace WelraLor
             {
                 // Creating fails with ArgumentException when the name already exists. The existing
                 // task is then opened and overwritten with the settings below.
-                task = st.CreateTask(taskName);
+                task = scheduler.CreateTask(taskName);
             }
             catch (ArgumentException)
             {
-                task = st.OpenTask(taskName);
+                task = scheduler.OpenTask(taskName);
             }
             try
             {
@@ -206,8 +206,8 @@ namespace WelraLor
                 task.IdleWaitMinutes = 0;
 
                 task.Priority = System.Diagnostics.ProcessPriorityClass.Normal;
-                if (comment != null)
-                    task.Parameters = comment;
+                if (parameters != null)
+                    task.Parameters = parameters;
 
                 // Clearing first means repeated calls replace the triggers instead of piling them
                 // up.

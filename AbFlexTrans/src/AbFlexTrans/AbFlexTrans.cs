@@ -27,7 +27,7 @@ namespace AbFlexTrans {
 
         private LanguageInfo currentLanguageInfo;
 
-        private const string pathSeperator = "\\";
+        private const string pathSeparator = "\\";
 
         public AbFlexTrans() {
             this.init(null);
@@ -59,15 +59,15 @@ namespace AbFlexTrans {
 
             // Add additional Dir
             if (additionalDirectory != null && additionalDirectory.Length > 0) {
-                string temp = additionalDirectory;
+                string directory = additionalDirectory;
                 // Both kinds of slash count as a terminator, so "C:\x" and "C:\x\" produce the
                 // same paths.
-                if (!temp.EndsWith(@"\") && !temp.EndsWith("/")) {
-                    temp += @"\";
+                if (!directory.EndsWith(@"\") && !directory.EndsWith("/")) {
+                    directory += @"\";
                 }
 
-                langDirs.Add(temp);
-                langDirs.Add(temp + @"lang");
+                langDirs.Add(directory);
+                langDirs.Add(directory + @"lang");
             }
 
             // Add local Directory
@@ -542,8 +542,8 @@ namespace AbFlexTrans {
 
             XmlSerializer ser = new XmlSerializer(typeof(LanguageInfo));
             // StreamWriter creates the file or overwrites it.
-            using (TextWriter Filestream = new StreamWriter(filename))
-                ser.Serialize(Filestream, li);
+            using (TextWriter writer = new StreamWriter(filename))
+                ser.Serialize(writer, li);
             return true;
         }
     }

@@ -51,11 +51,11 @@ namespace AbFlexTrans {
         /// LanguageInfo objects themselves are shared.
         /// </summary>
         public List<LanguageInfo> GetSupportedLanguages() {
-            List<LanguageInfo> f = new List<LanguageInfo>();
+            List<LanguageInfo> languages = new List<LanguageInfo>();
 
-            f.AddRange(this.aft.AllLanguages);
+            languages.AddRange(this.aft.AllLanguages);
 
-            return f;
+            return languages;
         }
 
         public string CurrentLanguageName {

@@ -118,7 +118,7 @@ namespace ZenviRio.Managers.Impl
 
         public List<SettingEntry> GetEntriesThatStartWith(string pattern, string category)
         {
-            List<SettingEntry> re = new List<SettingEntry>();
+            List<SettingEntry> matches = new List<SettingEntry>();
 
             foreach (var se in entries)
             {
@@ -129,7 +129,7 @@ namespace ZenviRio.Managers.Impl
                     // skipped.
                     if (pattern == null || se.Key.StartsWith(pattern))
                     {
-                        re.Add(se);
+                        matches.Add(se);
                     }
                 }
                 else
@@ -137,11 +137,11 @@ namespace ZenviRio.Managers.Impl
                     if (se.Category == null) continue;
                     if (se.Category.Equals(category))
                         if (pattern == null || se.Key.StartsWith(pattern))
-                            re.Add(se);
+                            matches.Add(se);
                 }
             }
 
-            return re;
+            return matches;
 
         }
 
@@ -152,16 +152,16 @@ namespace ZenviRio.Managers.Impl
             if (category == null)
                 return entries;
 
-            List<SettingEntry> re = new List<SettingEntry>();
+            List<SettingEntry> matches = new List<SettingEntry>();
 
             foreach (var se in entries)
             {
                 if (se.Category != null)
                     if (se.Category.Equals(category))
-                        re.Add(se);
+                        matches.Add(se);
             }
 
-            return re;
+            return matches;
         }
 
         public bool SetEntry(SettingEntry se)
@@ -175,20 +175,20 @@ namespace ZenviRio.Managers.Impl
 
         public bool RemoveEntry(SettingEntry se)
         {
-            bool re = false;
-            List<SettingEntry> l = new List<SettingEntry>();
-            foreach (var tse in entries)
+            bool removed = false;
+            List<SettingEntry> remaining = new List<SettingEntry>();
+            foreach (var entry in entries)
             {
                 // Uses SettingEntry.Equals, so what counts as a match depends on that type.
-                if (!tse.Equals(se))
-                    l.Add(tse);
-                if (tse.Equals(se))
-                    re = true;
+                if (!entry.Equals(se))
+                    remaining.Add(entry);
+                if (entry.Equals(se))
+                    removed = true;
             }
 
-            entries = l;
+            entries = remaining;
             // Reports true only if the save worked and an entry was actually removed.
-            return Save() && re;
+            return Save() && removed;
         }
 
         public bool RemoveEntry(ISettingEntry se)
@@ -206,13 +206,13 @@ namespace ZenviRio.Managers.Impl
 
         private bool Load()
         {
-            var n = GetFileName();
+            var fileName = GetFileName();
             // A missing file is not an error; the current entries stay in place.
-            if (File.Exists(n))
+            if (File.Exists(fileName))
             {
                 try
                 {
-                    entries = (List<SettingEntry>)SerializationHelper.Deserialize(entries.GetType(), n);
+                    entries = (List<SettingEntry>)SerializationHelper.Deserialize(entries.GetType(), fileName);
                 }
                 catch (Exception e)
                 {
@@ -222,7 +222,7 @@ namespace ZenviRio.Managers.Impl
                     System.Threading.Thread.Sleep(1000);
                     try
                     { 
-                        entries = (List<SettingEntry>)SerializationHelper.Deserialize(entries.GetType(), n);
+                        entries = (List<SettingEntry>)SerializationHelper.Deserialize(entries.GetType(), fileName);
                     }
                     catch (Exception retryException)
                     {
@@ -239,7 +239,7 @@ namespace ZenviRio.Managers.Impl
 
         private bool Save()
         {
-            Exception exD = null;
+            Exception saveException = null;
             // The loop runs at most once, because both the try and the catch return on the first
             // pass.
             for (int i = 0; i < 4; i++)
@@ -250,10 +250,10 @@ namespace ZenviRio.Managers.Impl
                 }
                 catch (Exception e)
                 {
-                    exD = e;
+                    saveException = e;
                     // The retry runs on a pool thread two seconds later and saves the list as it
                     // stands then, so any changes made in between are saved too.
-                    System.Threading.ThreadPool.QueueUserWorkItem((dat) =>
+                    System.Threading.ThreadPool.QueueUserWorkItem((state) =>
                     {
                         System.Threading.Thread.Sleep(2000);
                         try
@@ -262,7 +262,7 @@ namespace ZenviRio.Managers.Impl
                         }
                         catch (Exception)
                         {
-                            logger.Error("Error when saving setting values (tried once more): " + exD, exD);
+                            logger.Error("Error when saving setting values (tried once more): " + saveException, saveException);
                         }
                     });
                     // The caller gets false right away, even if the background retry later works.
@@ -271,7 +271,7 @@ namespace ZenviRio.Managers.Impl
             }
 
             // something wnet wrong
-            logger.Error("Error when saving setting values: " + exD, exD);
+            logger.Error("Error when saving setting values: " + saveException, saveException);
             return false;
         }
 
