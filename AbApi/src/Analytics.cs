@@ -34,7 +34,7 @@ namespace AbApi
 
         /// <summary>
         /// The counters not yet sent, by key, or none when they are not due; what is returned counts
-        /// as sent until AnalyticsSentSucessfully.
+        /// as sent until AnalyticsSentSuccessfully.
         /// </summary>
         internal static Dictionary<string, int> TakePending(bool due)
         {
@@ -49,7 +49,7 @@ namespace AbApi
         /// <summary>
         /// Takes the sent counts off the counters; what was counted since the call stays pending.
         /// </summary>
-        public static void AnalyticsSentSucessfully()
+        public static void AnalyticsSentSuccessfully()
         {
             lock (s_lock)
             {

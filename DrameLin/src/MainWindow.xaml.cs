@@ -37,7 +37,7 @@ namespace DrameLin
 
         private static bool cancel;
 
-        private bool m_emailTextLostForcusFirstTime;
+        private bool m_emailTextLostFocusFirstTime;
 
         private bool textHasChanged;
 
@@ -536,7 +536,7 @@ namespace DrameLin
             textHasChanged = true;
             // Live feedback starts only after the field has lost focus once, so the user is not
             // warned while still typing the first address.
-            if (m_emailTextLostForcusFirstTime == true)
+            if (m_emailTextLostFocusFirstTime == true)
             {
                 CheckIsEmailOkayAndSetFeedback();
             }
@@ -567,7 +567,7 @@ namespace DrameLin
             return isOkay;
         }
 
-        private void m_text_MouseUp(object sender, RoutedEventArgs e)
+        private void hyperlink_NoInternetConnection_Click(object sender, RoutedEventArgs e)
         {
             m_link.Visibility = Visibility.Hidden;
             circularProgressBar.Visibility = Visibility.Hidden;
@@ -618,10 +618,10 @@ namespace DrameLin
 
         private void m_email_LostFocus(object sender, RoutedEventArgs e)
         {
-            m_emailTextLostForcusFirstTime = true;
+            m_emailTextLostFocusFirstTime = true;
         }
 
-        private void m_unlockingText_MouseUp(object sender, EventArgs e)
+        private void m_unlockingText_Click(object sender, EventArgs e)
         {
             if (m_lang.LanguageCultureString.StartsWith("de"))
             {

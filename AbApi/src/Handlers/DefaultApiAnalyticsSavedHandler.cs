@@ -26,7 +26,7 @@ namespace AbApi.Handlers
                 if (bool.Parse(xml.Attribute("success").Value))
                 {
                     G.Store.Set<DateTime>("SettingKey_LAST_A_SENT_DATETIME", DateTime.Now);
-                    Analytics.AnalyticsSentSucessfully();
+                    Analytics.AnalyticsSentSuccessfully();
                 }
                 else
                 {

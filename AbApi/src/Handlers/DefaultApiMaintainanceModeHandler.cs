@@ -59,7 +59,7 @@ namespace AbApi.Handlers
                                 {
                                     // Used only to check the URL: a string that Uri rejects gets
                                     // no button.
-                                    var x = new Uri(url);
+                                    var uri = new Uri(url);
                                 }
                                 catch (Exception)
                                 {
@@ -118,7 +118,7 @@ namespace AbApi.Handlers
                                 }
                             }
 
-                            ((FrameworkElement)ctrl).DataContext = model;
+                            ctrl.DataContext = model;
                             // The counter is saved only after Balloon returns, so a failed display
                             // is not counted.
                             NotificationScheduler.Instance.Balloon(ctrl, 0, System.Windows.Controls.Primitives.PopupAnimation.Slide, false);
