@@ -24,7 +24,7 @@ namespace BelbeTia
 	
 		
 		// ReSharper disable UnusedMethodReturnValue.Local
-		private static string[] GetProperyNamesFromType(Type T)
+		private static string[] GetPropertyNamesFromType(Type T)
 		{
 			PropertyInfo[] properties = T.GetProperties(BindingFlags.Instance | BindingFlags.Public);
 			int len = properties.Length;
@@ -44,7 +44,7 @@ namespace BelbeTia
 
 		public static void FillInstance(Type T, object instanceOfThisTypeToGetFilled, string prefixNamespace)
 		{
-			string[] propertyNames = GetProperyNamesFromType(T);
+			string[] propertyNames = GetPropertyNamesFromType(T);
 			Fill(T, propertyNames, prefixNamespace, instanceOfThisTypeToGetFilled);
 		}
 
@@ -57,11 +57,11 @@ namespace BelbeTia
 			string currentname = string.Empty;
 			try
 			{
-				foreach (string t in propertyNames)
+				foreach (string propertyName in propertyNames)
 				{
 					// Kept outside the loop body so the catch block knows which property was being
 					// filled when the exception occurred.
-					currentname = t;
+					currentname = propertyName;
 					PropertyInfo property = T.GetProperty(currentname);
 					if (property.PropertyType == typeof(String))
 					{
@@ -104,12 +104,12 @@ namespace BelbeTia
 					}
 				}
 			}
-			catch (NullReferenceException rommel)
+			catch (NullReferenceException ex)
 			{
 				SettingsHub.log("The value Settings.DevelopmentPath might not be set correctly,");
 				SettingsHub.log(" or you have a string not defined in your default.lang file, or via an Attribute");
-				SettingsHub.log(rommel.Message);
-				SettingsHub.log(rommel.StackTrace);
+				SettingsHub.log(ex.Message);
+				SettingsHub.log(ex.StackTrace);
 
 				// One property gets an attribute default here, and the remaining properties in the
 				// list are not filled. If currentname is empty at this point, the lookup by that
@@ -242,9 +242,9 @@ namespace BelbeTia
         {
             // Any null prefix reaches GetLocalization as null. There it counts as empty, so the
             // class's own Prefix constant is used.
-            string localization_forcurrentlySelectedLanguange = LanguageFactory.GetLocalization(languageClassType, languageKey, abcoreNamespace);
+            string localization = LanguageFactory.GetLocalization(languageClassType, languageKey, abcoreNamespace);
 
-            if (string.IsNullOrEmpty(localization_forcurrentlySelectedLanguange))
+            if (string.IsNullOrEmpty(localization))
             {
                 SettingsHub.log("No localization found for key " + languageKey + " (Namespace: " + abcoreNamespace + ")");
             }
@@ -253,9 +253,9 @@ namespace BelbeTia
             // property gives a null PropertyInfo.
             PropertyInfo pi = viewModel.GetType().GetProperty(viewModelPropertyName);
             // Writes only when the text differs, so an unchanged value is not assigned again.
-            if ((string)pi.GetValue(viewModel, BindingFlags.Public, null, null, System.Globalization.CultureInfo.InvariantCulture) != localization_forcurrentlySelectedLanguange)
+            if ((string)pi.GetValue(viewModel, BindingFlags.Public, null, null, System.Globalization.CultureInfo.InvariantCulture) != localization)
             {
-                pi.SetValue(viewModel, localization_forcurrentlySelectedLanguange, null);
+                pi.SetValue(viewModel, localization, null);
             }
         }
         
@@ -268,7 +268,7 @@ namespace BelbeTia
 		/// <param name="languageType">AbCore, Main, BrailleIO, Tempo</param>
 		public static void OverWriteLanguageFile(Type languageType, string languageFilePath, string targetFilePath = null, bool preserveEntriesFromFile = false)
 		{
-			string[] propertyNames = GetProperyNamesFromType(languageType);
+			string[] propertyNames = GetPropertyNamesFromType(languageType);
 		
 			var originalLanguageFile = ExtractLanguageFileInfo ( new FileInfo(languageFilePath));
 			var attributeEntries = new Dictionary<string, string>();			

@@ -253,19 +253,19 @@ namespace BelbeTia
                 {
                 // Lazy creation without a lock; two threads can each create an instance and one is
                 // discarded.
-                if (_m_aft == null)
+                if (_abFlexTrans == null)
                 {
-                    _m_aft = new AbFlexTrans.AbFlexTrans(SettingsHub.GetLocalAppDataPath());
+                    _abFlexTrans = new AbFlexTrans.AbFlexTrans(SettingsHub.GetLocalAppDataPath());
                 }
-                return _m_aft;
+                return _abFlexTrans;
                 }
             set
                 {
-                _m_aft = value;
+                _abFlexTrans = value;
                 }
             }
 
-        private static AbFlexTrans.AbFlexTrans _m_aft;
+        private static AbFlexTrans.AbFlexTrans _abFlexTrans;
 
         public static LanguageInfo Language
             {
@@ -277,9 +277,9 @@ namespace BelbeTia
                 {
                     if (Keeper != null)
                     {
-                        // An empty or unknown stored name makes GetLanguages return null, which
+                        // An empty or unknown stored name makes GetLanguage return null, which
                         // falls through to the auto guess.
-                        s_language = GetLanguages(Keeper.GetValue("Language", ""));
+                        s_language = GetLanguage(Keeper.GetValue("Language", ""));
                     }
 
                     if (s_language == null)
@@ -303,7 +303,7 @@ namespace BelbeTia
                     s_language.FileName != value.FileName))
                 {
                     s_language = value;
-                    // The language is persisted by LanguageName, which is the key GetLanguages
+                    // The language is persisted by LanguageName, which is the key GetLanguage
                     // matches on the next start.
                     Keeper.SetEntry("Language", value.LanguageName);
                     // Handlers receive the new LanguageInfo as sender and already see it through
@@ -410,9 +410,9 @@ namespace BelbeTia
                 if (value != _updateableInfoVersion)
                 {
                     // The args are built before the assignment so Before holds the old value.
-                    var infoVersion = new StringChangeEventArgs(_updateableInfoVersion.ToString(CultureInfo.InvariantCulture), value.ToString(CultureInfo.InvariantCulture));
+                    var versionChange = new StringChangeEventArgs(_updateableInfoVersion.ToString(CultureInfo.InvariantCulture), value.ToString(CultureInfo.InvariantCulture));
                     _updateableInfoVersion = value;
-                    InvokeOnHigherUpdateableInfoVersionNumber(infoVersion);
+                    InvokeOnHigherUpdateableInfoVersionNumber(versionChange);
                 }
                 }
             }
@@ -448,7 +448,7 @@ namespace BelbeTia
         /// </summary>
         /// <param name="languagename"></param>
         /// <returns></returns>
-        public static LanguageInfo GetLanguages(string languagename)
+        public static LanguageInfo GetLanguage(string languagename)
         {
             LanguageInfo lang = null;
             // The loop does not stop at the first match, so with duplicate names the last match is
@@ -532,13 +532,11 @@ namespace BelbeTia
             if (CheckPortable())
             {
                 // The log path matches GetAppDataPath plus "logfile.log" in both modes.
-                string returnvalue = String.Format(@"{0}\AppData\logfile.log", GetAppDirectory());
-                return returnvalue;
+                return String.Format(@"{0}\AppData\logfile.log", GetAppDirectory());
             }
             else
             {
-                string returnvalue = String.Format(@"{0}\Abelssoft\{1}\logfile.log", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), SettingsHub.AppSettings.AppName);
-                return returnvalue;
+                return String.Format(@"{0}\Abelssoft\{1}\logfile.log", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), SettingsHub.AppSettings.AppName);
             }
         }
 

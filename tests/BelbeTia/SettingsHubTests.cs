@@ -168,7 +168,7 @@ namespace Security.Tests.BelbeTia
             G.CurrentLanguageChanged += handler;
             try
             {
-                var english = SettingsHub.GetLanguages("English [en]");
+                var english = SettingsHub.GetLanguage("English [en]");
                 SettingsHub.Language = english;
                 Assert.Same(english, sender);
                 Assert.Equal("English [en]", SettingsHub.Keeper.GetValue("Language", ""));
@@ -206,7 +206,7 @@ namespace Security.Tests.BelbeTia
             var model = new ViewModel();
             LanguageFactory.LocalizeVMFields(model, typeof(Strings), new Dictionary<string, string> { { "Caption", "Greeting" } });
             Assert.Equal("Hello", model.Caption);
-            SettingsHub.Language = SettingsHub.GetLanguages("German [de]");
+            SettingsHub.Language = SettingsHub.GetLanguage("German [de]");
             Assert.Equal("Hallo", model.Caption);
         }
 
