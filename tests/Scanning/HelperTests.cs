@@ -21,7 +21,7 @@ namespace Security.Tests.Scanning
         [Fact]
         public void HomepagesRoundTripThroughRegistryPrefsAndPreferences()
         {
-            Assert.Equal("", HomepageHelper.GetFirefoxHomepage() + HomepageHelper.GetFirefoxExtenstionhpr_ff() + HomepageHelper.GetFirefoxNewTabUrl() + HomepageHelper.GetChromeHomePage());
+            Assert.Equal("", HomepageHelper.GetFirefoxHomepage() + HomepageHelper.GetFirefoxExtensionHprFf() + HomepageHelper.GetFirefoxNewTabUrl() + HomepageHelper.GetChromeHomePage());
 
             HomepageHelper.SetIeHomepage("http://ie.example/");
             Assert.Equal("http://ie.example/", HomepageHelper.GetIeHomepage());
@@ -30,7 +30,7 @@ namespace Security.Tests.Scanning
                 "user_pref(\"browser.startup.homepage\", \"http://old.example/\");\n" +
                 "user_pref(\"extensions.hpr_ff.homepage\", \"http://hpr.example/\");\n" +
                 "user_pref(\"browser.newtab.url\", \"http://tab.example/\");\nuser_pref(\"other\", 1);\n");
-            Assert.Equal("http://hpr.example/", HomepageHelper.GetFirefoxExtenstionhpr_ff());
+            Assert.Equal("http://hpr.example/", HomepageHelper.GetFirefoxExtensionHprFf());
             Assert.Equal("http://tab.example/", HomepageHelper.GetFirefoxNewTabUrl());
             HomepageHelper.SetFirefoxHomepage("http://new.example/?q=\"a\"");
             Assert.Equal("http://new.example/?q=\"a\"", HomepageHelper.GetFirefoxHomepage());
