@@ -88,9 +88,9 @@ namespace IWshRuntimeLibrary
                 stream.Write(_data, 0, _argumentsStart);
                 if ((flags & HasArguments) != 0)
                 {
-                    var text = Encoding.GetBytes(Arguments);
-                    stream.Write(BitConverter.GetBytes((ushort)(text.Length / CharSize)), 0, 2);
-                    stream.Write(text, 0, text.Length);
+                    var argumentBytes = Encoding.GetBytes(Arguments);
+                    stream.Write(BitConverter.GetBytes((ushort)(argumentBytes.Length / CharSize)), 0, 2);
+                    stream.Write(argumentBytes, 0, argumentBytes.Length);
                 }
                 stream.Write(_data, _argumentsEnd, _data.Length - _argumentsEnd);
                 var result = stream.ToArray();

@@ -137,7 +137,7 @@ namespace Security.Tests.MainProgram
         public void ShortcutWatcherPassesOverAShortcutItCannotReadYet()
         {
             _env.WriteFile(Path.Combine(_env.Dir, "Google Chrome.lnk"));
-            var onChanged = typeof(ShortcutWatcher).GetMethod("WatcherOnCreated", BindingFlags.NonPublic | BindingFlags.Static);
+            var onChanged = typeof(ShortcutWatcher).GetMethod("WatcherOnChanged", BindingFlags.NonPublic | BindingFlags.Static);
             onChanged.Invoke(null, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Changed, _env.Dir, "Google Chrome.lnk") });
         }
 

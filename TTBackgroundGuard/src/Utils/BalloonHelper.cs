@@ -39,7 +39,7 @@ namespace TTBackgroundGuard.Utils
                         revertDelegate.Invoke();                        
                     }
                     // The balloon closes in both cases, even while the revert is still waiting.
-                    MalwareTerminator.C.N.CloseBalloon();
+                    MalwareTerminator.TrayManager.Singleton.CloseBalloon();
                 })
             });
         }
@@ -59,7 +59,7 @@ namespace TTBackgroundGuard.Utils
                         revertDelegate.Invoke();
                     }
                     
-                    MalwareTerminator.C.N.CloseBalloon();
+                    MalwareTerminator.TrayManager.Singleton.CloseBalloon();
                 })
             });
         }
@@ -82,7 +82,7 @@ namespace TTBackgroundGuard.Utils
                 {
                     lock (_shortcuts) _shortcuts.Remove(file);
                     revertDelegate.Invoke();
-                    MalwareTerminator.C.N.CloseBalloon();
+                    MalwareTerminator.TrayManager.Singleton.CloseBalloon();
                 })
             };
 
@@ -107,7 +107,7 @@ namespace TTBackgroundGuard.Utils
                 var balloon = GetBalloonByModel(model);
                 if (balloon != null)
                 {
-                    MalwareTerminator.C.N.Balloon(balloon, 0, System.Windows.Controls.Primitives.PopupAnimation.Slide, false);
+                    MalwareTerminator.TrayManager.Singleton.Balloon(balloon, 0, System.Windows.Controls.Primitives.PopupAnimation.Slide, false);
                 }
             }));
             

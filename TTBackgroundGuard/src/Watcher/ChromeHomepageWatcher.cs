@@ -26,7 +26,7 @@ namespace TTBackgroundGuard.Watcher
             if (!InstallManager.IsBrowserInstalled(BrowserType.Chrome))
                 return;
 
-            var filePath = Path.Combine(
+            var profileFolder = Path.Combine(
                 Environment.GetFolderPath(
                     Environment.SpecialFolder.LocalApplicationData), "Google", "Chrome", "User Data", "Default");
 
@@ -34,10 +34,10 @@ namespace TTBackgroundGuard.Watcher
             // watcher is started.
             LastHomepage = HomepageHelper.GetChromeHomePage();
 
-            if (!Directory.Exists(filePath))
+            if (!Directory.Exists(profileFolder))
                 return;
 
-            fileSystemWatcher.Path = filePath;
+            fileSystemWatcher.Path = profileFolder;
             fileSystemWatcher.Filter = "*Preferences*";
             fileSystemWatcher.IncludeSubdirectories = false;
             // Created and Changed, so a preferences file rewritten in place is noticed too.

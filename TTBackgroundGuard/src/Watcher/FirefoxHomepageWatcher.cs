@@ -25,8 +25,8 @@ namespace TTBackgroundGuard.Watcher
         {
             if (InstallManager.IsBrowserInstalled(BrowserType.Firefox))
             {
-                var seDirFolder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Mozilla", "Firefox", "Profiles"));
-                foreach (var subDir in seDirFolder.GetDirectories())
+                var profilesFolder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Mozilla", "Firefox", "Profiles"));
+                foreach (var subDir in profilesFolder.GetDirectories())
                 {
                     var watcher = new FileSystemWatcher(subDir.FullName)
                     {

@@ -40,13 +40,13 @@ namespace TTBackgroundGuard.Watcher
             // Cleared so a second Start does not fail on Add with a duplicate key.
             _searchProvider.Clear();
 
-            foreach (var regKiey in _regKeys)
+            foreach (var regKey in _regKeys)
             {
-                var searchProviderKey = RegistryHelper.OpenRegKey(regKiey, false);
+                var searchProviderKey = RegistryHelper.OpenRegKey(regKey, false);
                 if (searchProviderKey != null)
                 {
                     var searchProvider = readSearchProvider(searchProviderKey);
-                    _searchProvider.Add(regKiey, searchProvider);
+                    _searchProvider.Add(regKey, searchProvider);
 
                     var registryWatcher = new RegistryMonitor(searchProviderKey)
                     {
@@ -87,13 +87,13 @@ namespace TTBackgroundGuard.Watcher
                 var providerKey = eventArgs.RegKey + "\\" + providerName;
                 // Reads DisplayName for the balloon; it is null when the key or value is missing or
                 // not a string.
-                var providerInsensitiveName = readProviderName(providerKey);
+                var providerDisplayName = readProviderName(providerKey);
 
-                G.log($"{WatcherName}: Search Provider \"{providerInsensitiveName}\" added!!!");
+                G.log($"{WatcherName}: Search Provider \"{providerDisplayName}\" added!!!");
 
                 // false: the registry key is deleted without waiting for Internet Explorer to
                 // close.
-                BalloonHelper.NotifySearchProviderAdded(BrowserType.InternetExplorer, providerInsensitiveName, false, () =>
+                BalloonHelper.NotifySearchProviderAdded(BrowserType.InternetExplorer, providerDisplayName, false, () =>
                 {
                     RegistryHelper.DeleteRegKey(providerKey);
                     G.log("Reverted!");

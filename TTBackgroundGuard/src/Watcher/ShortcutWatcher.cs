@@ -37,9 +37,9 @@ namespace TTBackgroundGuard.Watcher
                         Filter = "*.lnk",
                     };
 
-                    // Subscribed to Changed with a LastWrite filter despite the handler's name, so
-                    // rewrites of existing shortcuts trigger it.
-                    currentFolderWatcher.Changed += WatcherOnCreated;
+                    // Subscribed to Changed with a LastWrite filter, so rewrites of existing
+                    // shortcuts trigger it.
+                    currentFolderWatcher.Changed += WatcherOnChanged;
                     currentFolderWatcher.EnableRaisingEvents = true;
 
                     _watcherList.Add(currentFolderWatcher);
@@ -48,7 +48,7 @@ namespace TTBackgroundGuard.Watcher
             G.log($"{WatcherName} started");
         }
 
-        private static void WatcherOnCreated(object sender, FileSystemEventArgs fileSystemEventArgs)
+        private static void WatcherOnChanged(object sender, FileSystemEventArgs fileSystemEventArgs)
         {
             var file = new FileInfo(fileSystemEventArgs.FullPath);
             // Compares the bare file name, so only listed shortcut names are considered.
